@@ -1,0 +1,39 @@
+using System.Security.Cryptography;
+
+namespace pelbenix
+{
+    class aes
+    {
+        public byte[] AES_Encrypt(byte[] toEncrypt, byte[] key)
+        {
+            byte[] encryptedData;
+
+            RijndaelManaged rDel = new RijndaelManaged();
+            rDel.Key = key;
+            rDel.Mode = CipherMode.ECB;
+            rDel.Padding = PaddingMode.None;
+
+            ICryptoTransform cTransform = rDel.CreateEncryptor();
+
+            encryptedData = cTransform.TransformFinalBlock(toEncrypt, 0, toEncrypt.Length);
+
+            return encryptedData;
+        }
+
+        public byte[] AES_Decrypt(byte[] toDecrypt, byte[] key)
+        {
+            byte[] plainOriginalArr;
+
+            RijndaelManaged rDel = new RijndaelManaged();
+            rDel.Key = key;
+            rDel.Mode = CipherMode.ECB;
+            rDel.Padding = PaddingMode.None;
+
+            ICryptoTransform cTransform = rDel.CreateDecryptor();
+
+            plainOriginalArr = cTransform.TransformFinalBlock(toDecrypt, 0, toDecrypt.Length);
+
+            return plainOriginalArr;
+        }
+    }
+}
