@@ -4,9 +4,7 @@ using System.Text;
 
 using jalroRio;
 
-using norsarioNovel;
 
-using norsarioControlLibs;
 
 using nRFReadyDongleLibrary;
 
@@ -151,7 +149,7 @@ namespace pelbenix
         public void pelbenixCMD_init(int language)
         {
             norsarioDevice.pelbenixCMD = this;
-            norsarioDevice.cmd_event = cmd_event_do;
+            norsarioDevice.cmd_event = e => cmd_event_do((int)e);
             norsarioDevice.dfu_start_event = dfu_start_event_do;
             firmwareLanguage = language;
         }

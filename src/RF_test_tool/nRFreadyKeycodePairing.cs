@@ -11,7 +11,7 @@ using System.Security.Cryptography;
 using System.Timers;
 using System.Drawing.Printing;
 using UsbLibrary;
-using nRFreadyDongleLibrary;
+using nRFReadyDongleLibrary;
 using nRFreadyPairing;
 
 namespace nRFreadyPairing
@@ -1381,7 +1381,7 @@ namespace nRFreadyPairing
                             }
                             else if (pelbenix_onFlag)
                             {
-                                pelbenixCMD.start_usb_DFU_Request((UInt16)pelbenixCMD.usb_id, 1);
+                                pelbenixCMD.start_usb_DFU_Request(pelbenixCMD.usb_id, 1);
                                 start_dfu_flag = true;
                                 if (updatefromFile == false)
                                 {

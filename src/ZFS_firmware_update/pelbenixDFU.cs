@@ -3,7 +3,6 @@ using System.Text;
 using System.Windows.Forms;
 
 using pelbenix;
-using norsarioDevice;
 using nRFReadyDongleLibrary;
 
 namespace pelbenix

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using System.Threading;     //多线程
 using pelbenix;
 using System.IO.Compression;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.GZip;
 

@@ -239,7 +239,7 @@ namespace pelbenix
             public byte actived;
         }
         public pelbenixCMD pelbenixCMD;               //命令类实例
-        public pelbenixCMD.cmd_event cmd_event;      //命令类开启命令
+        public Action<EVENTCODE> cmd_event;      //命令类开启命令
         public pelbenixCMD.dfu_start_event dfu_start_event;//命令类DFU升级命令
         public device_info deviceInfo;              //设备信息
         public struct device_workstae_t
