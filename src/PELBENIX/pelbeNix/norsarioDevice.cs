@@ -272,7 +272,7 @@ namespace pelbenix
                 temp[5] = (byte)((this.radio_power >> 8) & 0x00ff);
                 temp[6] = this.last_host_index;
                 Array.Copy(this.fnoskeymousepage, 0, temp, 7, 32);
-                temp[35] = this.end;
+                temp[39] = this.end;
                 return temp;
             }
         }                                           //设备工作状态                                      
@@ -1878,7 +1878,7 @@ namespace pelbenix
                 tx_crc = 0;
                 for (int i = 0; i < tablesize;i++ )
                 {
-                    tx_crc = tabledata[i];
+                    tx_crc += tabledata[i];
                 }
                 this.mode_rx_data = this.rf_rx_buffer;
 
