@@ -22,7 +22,8 @@ namespace TTW1.Tests
         public static string StartOutput;
         public static readonly Dictionary<string, byte[]> WebFiles = new Dictionary<string, byte[]>();
         static readonly StringBuilder output = new StringBuilder();
-        static int mark;
+        static readonly List<KeyValuePair<int, string>> sent = new List<KeyValuePair<int, string>>();
+        static int mark, scanned;
 
         public static void Start()
         {
@@ -104,6 +105,59 @@ namespace TTW1.Tests
             {
                 mark = output.Length;
             }
+            Rf.Answered = 0;
+        }
+
+        // the reports sent to that device since the mark, in order
+        public static List<byte[]> Sent(string device)
+        {
+            List<byte[]> reports = new List<byte[]>();
+            lock (output)
+            {
+                int end = output.ToString(scanned, output.Length - scanned).LastIndexOf('\n');
+                if (end >= 0)
+                {
+                    foreach (string line in output.ToString(scanned, end + 1).Split('\n'))
+                    {
+                        if (line.IndexOf(" > ") > 0)
+                        {
+                            sent.Add(new KeyValuePair<int, string>(scanned, line.Trim()));
+                        }
+                        scanned += line.Length + 1;
+                    }
+                    scanned--;
+                }
+                foreach (KeyValuePair<int, string> line in sent)
+                {
+                    int at = line.Value.IndexOf(device + " > ");
+                    if (line.Key >= mark && at >= 0)
+                    {
+                        string[] hex = line.Value.Substring(at + device.Length + 3).Split(' ');
+                        reports.Add(Array.ConvertAll(hex, h => Convert.ToByte(h, 16)));
+                    }
+                }
+            }
+            return reports;
+        }
+
+        public static byte[] WaitSent(string device, byte command)
+        {
+            DateTime end = DateTime.Now.AddSeconds(8);
+            while (true)
+            {
+                byte[] report = Sent(device).FindLast(r => r[0] == command);
+                if (report != null)
+                {
+                    return report;
+                }
+                Assert.True(DateTime.Now < end, "not sent: " + command.ToString("x2") + "\n--- output:\n" + Text());
+                Thread.Sleep(20);
+            }
+        }
+
+        public static void Feed(string line)
+        {
+            StandIn.StandInInput.Feed(line);
         }
 
         public static string WaitFor(string text, int timeoutMs = 8000)
@@ -119,7 +173,7 @@ namespace TTW1.Tests
 
         public static void Title(string title)
         {
-            StandIn.StandInInput.Feed("title " + title);
+            Feed("title " + title);
         }
 
         public static void OnUi(Action action)
