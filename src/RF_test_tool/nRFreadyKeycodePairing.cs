@@ -332,7 +332,6 @@ namespace nRFreadyPairing
                     dfuthread_flag = false;
                     pelbenixDFU.get_hostID_request();
                 }
-                dfuconnectThread.Abort();
             }
         }
 
@@ -357,7 +356,6 @@ namespace nRFreadyPairing
                     pelbenixCMD.get_hostID_request();
 
                 }
-                waniconnectThread.Abort();
             }
         }
 
