@@ -26,6 +26,7 @@ namespace nRFreadyKeycodePairing
             "abcdefghijklmnopqrstuvwxyz1234567890\n\u001b\b\t -=[]\\#;'`,./",
             "ABCDEFGHIJKLMNOPQRSTUVWXYZ!@#$%^&*()\n\u001b\b\t _+{}|~:\"~<>?" };
         static readonly string[] modifierNames = new string[] { "Ctrl", "Shift", "Alt", "Win", "Right Ctrl", "Right Shift", "Right Alt", "Right Win" };
+        static readonly int[] sequenceModifiers = new int[] { 1, 0, 2, 3 };//Shift, Ctrl, Alt, Win
         static readonly string[] mouseNames = new string[] { "Left button", "Right button", "Middle button", "Back button", "Forward button" };
         static readonly string[,] multimediaNames = new string[,]{
             {"006F","Brightness up"},{"0070","Brightness down"},{"00B5","Next track"},{"00B6","Previous track"},{"00B7","Stop"},
@@ -140,21 +141,14 @@ namespace nRFreadyKeycodePairing
                     }
                     return add_step(str, get_timeStr(record[3] | (record[4] << 8)), step);
                 case 3://定时序列: 时间(2), 修饰键, 6个键
-                    count = (record[1] - 2) / 9;
-                    for (int i = 0; i < count && 4 + i * 9 + 9 <= record.Length; i++)
-                    {
-                        int index = 4 + i * 9;
-                        str = add_step(str, get_timeStr(record[index] | (record[index + 1] << 8)), step);
-                        str = add_step(str, get_combinationStr(language, os, record[index + 2], record, index + 3, 6), step);
-                    }
-                    return str;
                 case 4://录制的宏: 时间(2), 修饰键, 键
-                    count = (record[1] - 2) / 4;
-                    for (int i = 0; i < count && 4 + i * 4 + 4 <= record.Length; i++)
+                    int size = record[0] == 3 ? 9 : 4;
+                    count = (record[1] - 2) / size;
+                    for (int i = 0; i < count && 4 + i * size + size <= record.Length; i++)
                     {
-                        int index = 4 + i * 4;
+                        int index = 4 + i * size;
                         str = add_step(str, get_timeStr(record[index] | (record[index + 1] << 8)), step);
-                        str = add_step(str, get_combinationStr(language, os, record[index + 2], record, index + 3, 1), step);
+                        str = add_step(str, get_combinationStr(language, os, record[index + 2], record, index + 3, size - 3), step);
                     }
                     return str;
                 case 5://文本
@@ -168,7 +162,7 @@ namespace nRFreadyKeycodePairing
                         }
                     }
                     return str;
-                case 7://鼠标按键, 修饰键, 时间
+                case 7://鼠标按键, Shift, Ctrl, Alt, Win, 时间
                     str = get_keyStr(language, os, 4, record[2]);
                     count = (record[1] - 1) / 7;
                     for (int i = 0; i < count && 3 + i * 7 + 7 <= record.Length; i++)
@@ -179,7 +173,7 @@ namespace nRFreadyKeycodePairing
                         {
                             if (record[index + j] != 0)
                             {
-                                keys += (keys == "" ? "" : "+") + modifierNames[j - 1];
+                                keys += (keys == "" ? "" : "+") + modifierNames[sequenceModifiers[j - 1]];
                             }
                         }
                         str = add_step(str, keys, step);
