@@ -48,6 +48,15 @@ namespace TTW1.Tests
             return report;
         }
 
+        // a page command that the program passes to the dongle, and the dongle's answer
+        public static byte[] Ask(string title, byte command)
+        {
+            App.Title(title);
+            byte[] sent = App.WaitSent(App.Dongle, command);
+            Report(App.Dongle, command);
+            return sent;
+        }
+
         public static byte[] NameReply(string name)
         {
             byte[] report = new byte[32];
