@@ -23,7 +23,15 @@ namespace StandIn
                     string line;
                     while ((line = Console.In.ReadLine()) != null)
                     {
-                        Feed(line);
+                        try
+                        {
+                            Feed(line);
+                        }
+                        catch (Exception e)
+                        {
+                            // as a window's unhandled-exception dialog would: say it, and go on
+                            Console.WriteLine("stand-in: " + (e.InnerException ?? e).Message);
+                        }
                     }
                 });
                 reader.IsBackground = true;
