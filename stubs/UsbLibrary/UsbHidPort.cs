@@ -25,7 +25,12 @@ namespace UsbLibrary
 
         string Key
         {
-            get { return string.Format("{0:x4}:{1:x4}:{2:x}", VendorId, ProductId, PreferredInterface); }
+            get { return KeyOf(VendorId, ProductId, PreferredInterface); }
+        }
+
+        static string KeyOf(int vid, int pid, int iface)
+        {
+            return string.Format("{0:x4}:{1:x4}:{2:x}", vid, pid, iface);
         }
 
         public void RegisterHandle(IntPtr handle)
@@ -68,7 +73,7 @@ namespace UsbLibrary
 
         internal static void DeviceEvent(int vid, int pid, int iface, string text)
         {
-            string key = string.Format("{0:x4}:{1:x4}:{2:x}", vid, pid, iface);
+            string key = KeyOf(vid, pid, iface);
             if (text == "+" && !present.Contains(key))
             {
                 present.Add(key);
