@@ -142,16 +142,19 @@ namespace TTW1.Tests
 
         public static byte[] WaitSent(string device, byte command)
         {
-            DateTime end = DateTime.Now.AddSeconds(8);
-            while (true)
+            byte[] report = null;
+            Until(() => (report = Sent(device).FindLast(r => r[0] == command)) != null, "not sent: " + command.ToString("x2"), 8);
+            return report;
+        }
+
+        // calls `done` until it returns true, failing with `what` after that many seconds
+        public static void Until(Func<bool> done, string what, int seconds)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!done())
             {
-                byte[] report = Sent(device).FindLast(r => r[0] == command);
-                if (report != null)
-                {
-                    return report;
-                }
-                Assert.True(DateTime.Now < end, "not sent: " + command.ToString("x2") + "\n--- output:\n" + Text());
-                Thread.Sleep(20);
+                Assert.True(DateTime.Now < end, what + "\n--- output:\n" + Text());
+                Thread.Sleep(10);
             }
         }
 
@@ -160,14 +163,9 @@ namespace TTW1.Tests
             StandIn.StandInInput.Feed(line);
         }
 
-        public static string WaitFor(string text, int timeoutMs = 8000)
+        public static string WaitFor(string text)
         {
-            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
-            while (Text().IndexOf(text) < 0)
-            {
-                Assert.True(DateTime.Now < end, "not seen: " + text + "\n--- output:\n" + Text());
-                Thread.Sleep(20);
-            }
+            Until(() => Text().IndexOf(text) >= 0, "not seen: " + text, 8);
             return Text();
         }
 

@@ -122,21 +122,21 @@ namespace TTW1.Tests
         }
 
         // answers every report the program sends to the dongle, in order, until the output shows `until`
-        public static string Serve(string until, int times = 1)
+        public static void Serve(string until, int times = 1)
         {
-            DateTime end = DateTime.Now.AddSeconds(30);
-            while (App.Text().Split(new string[] { until }, StringSplitOptions.None).Length <= times)
+            App.Until(() =>
             {
-                List<byte[]> sent = App.Sent(App.Dongle);
-                if (Answered < sent.Count)
+                while (App.Text().Split(new string[] { until }, StringSplitOptions.None).Length <= times)
                 {
+                    List<byte[]> sent = App.Sent(App.Dongle);
+                    if (Answered >= sent.Count)
+                    {
+                        return false;
+                    }
                     Answer(sent[Answered++]);
-                    continue;
                 }
-                Assert.True(DateTime.Now < end, "not seen: " + until + "\n--- output:\n" + App.Text());
-                Thread.Sleep(10);
-            }
-            return App.Text();
+                return true;
+            }, "not seen: " + until, 30);
         }
 
         static void Answer(byte[] r)
@@ -213,17 +213,20 @@ namespace TTW1.Tests
         // answers every report the program sends to the bootloader-mode dongle until the output shows `until`
         public static void ServeDfu(string until)
         {
-            DateTime end = DateTime.Now.AddSeconds(30);
             int answered = -1;
-            while (App.Text().IndexOf(until) < 0)
+            App.Until(() =>
             {
-                List<byte[]> sent = App.Sent(App.DfuDongle);
-                if (answered < 0)
+                while (App.Text().IndexOf(until) < 0)
                 {
-                    answered = sent.FindIndex(r => r[0] == 0xf2);
-                }
-                if (answered >= 0 && answered < sent.Count)
-                {
+                    List<byte[]> sent = App.Sent(App.DfuDongle);
+                    if (answered < 0)
+                    {
+                        answered = sent.FindIndex(report => report[0] == 0xf2);
+                    }
+                    if (answered < 0 || answered >= sent.Count)
+                    {
+                        return false;
+                    }
                     byte[] r = sent[answered++];
                     if (r[0] == 0xf1 && r.Length == 15)
                     {
@@ -233,11 +236,9 @@ namespace TTW1.Tests
                     {
                         Report(App.DfuDongle, 0, 1);
                     }
-                    continue;
                 }
-                Assert.True(DateTime.Now < end, "not seen: " + until + "\n--- output:\n" + App.Text());
-                Thread.Sleep(10);
-            }
+                return true;
+            }, "not seen: " + until, 30);
         }
 
         // a firmware file as the vendor signs it: info line, data records each encrypted with the key of the
