@@ -563,7 +563,12 @@ namespace pelbenix
                         default:
                         return;
                     }
-                    switch (norsario_avticeMode)
+                    WANIDEVICEACTIVE_MODE done_mode = norsario_avticeMode;
+                    this.norsarioDevice_openFlag = false;
+                    norsario_avticeMode = WANIDEVICEACTIVE_MODE.NONE;
+                    mode_sted = MODE_STED_T.NONE;
+                    this.pelbenixCMD.clear_usbCMD_Request();
+                    switch (done_mode)
                     {
                         case WANIDEVICEACTIVE_MODE.UPDATE_THE_NAME:
                             this.cmd_event(EVENTCODE.UPDATE_NAME_EVENT);
@@ -623,10 +628,6 @@ namespace pelbenix
                             break;
                     }
                     
-                    this.norsarioDevice_openFlag = false;
-                    norsario_avticeMode = WANIDEVICEACTIVE_MODE.NONE;
-                    mode_sted = MODE_STED_T.NONE;
-                    this.pelbenixCMD.clear_usbCMD_Request();
                     break;
                 case WANIDEVICEACTIVE_MODE.DEVICE_READ_ALL:
                     switch (device_readall_sted)
