@@ -2556,6 +2556,7 @@ namespace nRFreadyPairing
             this.checkBoxStudy.Text= ary[5];
             labelStudytime.Text = ary[6];
             this.captureIndex = 0;
+            Array.Clear(keyboard_speckeys, 0, keyboard_speckeys.Length);
             keyboard_speckeys[0] = 3;
             keyboard_speckeys[1] = (byte)(index & 0xff);
             keyboard_speckeys[2] = (byte)((index >> 8) & 0xff);
@@ -2579,9 +2580,20 @@ namespace nRFreadyPairing
                 keyboard_speckeys[6] = (byte)(temptime&0x00ff);
                 for (int i = 0; i < this.captureIndex; i++)
                 {
+                    int index = 7 + i * 4;
+                    if (i > 0)
+                    {
+                        TimeSpan ts = this.capture_time[i] - this.capture_time[i - 1];
+                        int es = (int)(ts.TotalMilliseconds);
+                        if (es > 50000)
+                        {
+                            es = 50000;
+                        }
+                        keyboard_speckeys[index + 1] = (byte)((es >>8) & 0xff);
+                        keyboard_speckeys[index + 0] = (byte)(es & 0xff);
+                    }
                     for (int j = 0; j < ((tabledata.enumKeys_Table.Length) / 2) ; j++)
                     {                        
-                        int index = 7 + i * 4;
                         if (this.capture_keys[i] == int.Parse(tabledata.enumKeys_Table[j, 0]))
                         {
                             byte newvalue = byte.Parse(tabledata.enumKeys_Table[j, 1], System.Globalization.NumberStyles.HexNumber);                           
@@ -2593,20 +2605,6 @@ namespace nRFreadyPairing
                             }
                             keyboard_speckeys[index + 3] = (byte)(newvalue );
                             break;
-                        }
-                        else
-                        {
-                            if (i > 0)
-                            {
-                                TimeSpan ts = this.capture_time[i] - this.capture_time[i - 1];
-                                int es = (int)(ts.TotalMilliseconds);
-                                if (es > 50000)
-                                {
-                                    es = 50000;
-                                }
-                                    keyboard_speckeys[index + 1] = (byte)((es >>8) & 0xff);
-                                    keyboard_speckeys[index + 0] = (byte)(es & 0xff);
-                            }
                         }
                     }                    
                 }                
@@ -2638,7 +2636,7 @@ namespace nRFreadyPairing
         private void textBoxCapture_KeyDown(object sender, KeyEventArgs e)
         {
             Console.WriteLine("textBoxCurrentkey_KeyDown: {0},{1}", e.KeyValue, e.KeyCode);
-            add_newcaptureKey(e.KeyCode, e.KeyValue,true);
+            add_newcaptureKey(e.KeyCode, (int)e.KeyCode,true);
             e.Handled = true;
         }
 
@@ -2650,7 +2648,7 @@ namespace nRFreadyPairing
         private void textBoxCapture_KeyUp(object sender, KeyEventArgs e)
         {
             Console.WriteLine("textBoxCurrentkey_KeyUp: {0},{1}", e.KeyValue, e.KeyCode);
-            add_newcaptureKey(e.KeyCode, e.KeyValue,false);
+            add_newcaptureKey(e.KeyCode, (int)e.KeyCode,false);
             e.Handled = true;
         }
 
