@@ -1152,15 +1152,15 @@ namespace nRFreadyPairing
                 string pathname = ofd.FileName;
                 if (wanifile.check_cfgfileMD5(pathname, pelbenixCMD.norsarioDevice.deviceInfo.version.pid))
                 {
-                    string[] pnames = pathname.Split('\\');
-                    string targetname = jalroRio.wanisharetoall.get_productWorkingpath(pelbenixCMD.norsarioDevice.deviceInfo.version.PID) + "\\cfgfile\\" + pnames[pnames.Length - 1];
+                    string pname = Path.GetFileName(pathname);
+                    string targetname = jalroRio.wanisharetoall.get_productWorkingpath(pelbenixCMD.norsarioDevice.deviceInfo.version.PID) + "\\cfgfile\\" + pname;
                     if (File.Exists(targetname))
                     {
                         jalroRio.waniweb.web_cfgfilemsgBox(webKitBrowser1, 2);
                         return;
                     }
                     File.Copy(pathname, targetname);
-                    string filename = pnames[pnames.Length - 1];
+                    string filename = pname;
                     filename = filename.Substring(0, filename.Length - 5);
                     jalroRio.waniweb.web_addcfgfileintoList(webKitBrowser1, cfgfile_number + 1, filename);
                     cfgfile_number++;
@@ -2222,7 +2222,14 @@ namespace nRFreadyPairing
                                             if (Uri.TryCreate(url, UriKind.Absolute, out target) &&
                                                 (target.Scheme == Uri.UriSchemeHttp || target.Scheme == Uri.UriSchemeHttps))
                                             {
-                                                System.Diagnostics.Process.Start(url);
+                                                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                                                {
+                                                    System.Diagnostics.Process.Start("xdg-open", url);
+                                                }
+                                                else
+                                                {
+                                                    System.Diagnostics.Process.Start(url);
+                                                }
                                             }
                                             break;
                                         }

@@ -88,9 +88,16 @@ namespace WebKit
             {
                 while (!browser.IsHandleCreated && !browser.IsDisposed)
                 {
+                    Form form = browser.FindForm();
+                    if (form != null && form.IsHandleCreated && !browser.Visible)
+                    {
+                        // the window is up and the web view is hidden (RF-test panel): no page to set a title
+                        Console.WriteLine("stand-in: the web view is not shown, title dropped: " + title);
+                        break;
+                    }
                     System.Threading.Thread.Sleep(50);
                 }
-                if (browser.IsDisposed)
+                if (browser.IsDisposed || !browser.IsHandleCreated)
                 {
                     continue;
                 }
