@@ -52,6 +52,7 @@ namespace TTW1.Tests
                     context.Response.StatusCode = body == null ? 404 : 200;
                     if (body != null)
                     {
+                        context.Response.ContentLength64 = body.Length;
                         context.Response.OutputStream.Write(body, 0, body.Length);
                     }
                     context.Response.Close();

@@ -1554,7 +1554,7 @@ namespace nRFreadyPairing
         }
         private void start_deviceupdateFW(string url, string size, string formlabeltext, string newFWvesion, string ledtable)
         {
-            
+            start_deviceupdateFW(url, size, formlabeltext, newFWvesion, ledtable, pelbenixCMD.norsarioDevice.deviceInfo.version.PID.ToString());
         }
 
         private void start_loadingdeviceCFGFromnet(string name,string url, string size, string PID,string formlabeltext)
@@ -1563,7 +1563,7 @@ namespace nRFreadyPairing
             {
                 jalroRio.FormLoadingnetfile downloadcfgfileform = new jalroRio.FormLoadingnetfile();
                 downloadcfgfileform.get_loadingnetfileEvent += new jalroRio.FormLoadingnetfile.get_loadingnetfileEvent_t(get_configfilefromnet_event);
-                downloadcfgfileform.start_downloadConfigfile(firmwareupdateInfo.PID,url, size, formlabeltext);
+                downloadcfgfileform.start_downloadConfigfile(UInt32.Parse(PID),url, size, formlabeltext);
             }
         }
 
@@ -3031,9 +3031,10 @@ namespace nRFreadyPairing
             {
                 byte[] buf = new byte[1024];
                 using (WebClient wc = new WebClient())
+                using (HttpWebResponse response = ((HttpWebRequest)WebRequest.Create(httpUrl)).GetResponse() as HttpWebResponse)
+                using (Stream stream = response.GetResponseStream())
                 {
                     //打开网络连接
-                    Stream stream = (((HttpWebRequest)WebRequest.Create(httpUrl)).GetResponse() as HttpWebResponse).GetResponseStream();  
                     int count = stream.Read(buf, 0, buf.Length);
                     while (count > 0)
                     {
