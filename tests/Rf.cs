@@ -68,13 +68,13 @@ namespace TTW1.Tests
         }
 
         // plugs the dongle in and answers its identification: the page gets 2#1#... (when on its home page)
-        public static void Plug(string device = App.Dongle, uint pid = DonglePid)
+        public static void Plug(string device = App.Dongle, uint pid = DonglePid, ushort fw = 0x0123)
         {
             App.Feed(device + " -");
             App.Mark();
             App.Feed(device + " +");
             App.WaitSent(device, 0xe0);
-            Report(device, Identity(pid, 0x0123));
+            Report(device, Identity(pid, fw));
             App.WaitSent(device, 0xe1);
             Report(device, NameReply("xTTW1 dongle"));
         }

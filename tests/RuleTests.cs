@@ -101,6 +101,8 @@ namespace TTW1.Tests
 
             Assert.Equal("Ctrl+A -> 500 ms -> B", table.get_keysSpecialkey(0, 0, Special("3", "104 4;500;5;")));
             Assert.Equal("aB1!", table.get_keysSpecialkey(0, 0, Special("6", "aB1!")));
+            // a repeated character is typed again after a release (00), not merged into one key press
+            Assert.Equal(new byte[] { 4, 0, 4, 0, 4, 5, 0 }, Special("6", "aaab").Skip(6).Take(7).ToArray());
             Assert.Equal("Left button+Shift -> 100 ms -> Right button", table.get_keysSpecialkey(0, 0, Special("7", "1 1002;100;2")));
             Assert.Equal("Ctrl+A\n\n500 ms\n\nB", table.get_webkeysSpecialkey(0, 0, Special("3", "104 4;500;5;")));
         }
@@ -115,6 +117,33 @@ namespace TTW1.Tests
             byte[] copy = App.Sent(App.Dongle).Find(r => r[0] == 0xf2 && (r[2] & 0x3f) == 16);
             Assert.Equal(0x32800 + 1024, BitConverter.ToInt32(copy, 5 + 12));
             Assert.Single(App.Sent(App.Dongle), r => r[0] == 0xf2 && (r[2] & 0x3f) == 12);
+        }
+
+        [Fact]
+        public void Product_file_fixed_key_is_read_without_its_tag()
+        {
+            uint pid = 0x2000;
+            string name = "P" + pid.ToString().PadLeft(8, '0');
+            string dir = jalroRio.wanisharetoall.get_Workingpath() + "\\product\\" + name;
+            string body = "@5001 Fn+F1;\r\n";
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(dir + "\\" + name + ".wdev", body + "%" + jalroRio.wanisharetoall.get_md5(name + body, "FILE_CHECK_SALT_PLACEHOLDER"));
+            jalroRio.norsario.wdevfile wdev = new jalroRio.norsario.wdevfile();
+            wdev.get_wdevstring(pid);
+            Assert.Equal("Fn+F1", wdev.get_deviceFixedkey());
+        }
+
+        [Fact]
+        public void Weekly_MP_record_file_changed_by_hand_is_not_signed_again()
+        {
+            jalroRio.norsario.norsarioMPmode mp = new jalroRio.norsario.norsarioMPmode();
+            string file = jalroRio.wanisharetoall.get_Workingpath() + "\\MP\\" + jalroRio.wanisharetoall.get_currentWeek() + ".txt";
+            mp.add_mpRecord("first");
+            Assert.True(mp.check_mpfileMD5(file));
+            File.WriteAllText(file, File.ReadAllText(file).Replace("first", "forged"));
+            mp.add_mpRecord("second");
+            Assert.False(mp.check_mpfileMD5(file));
+            File.Delete(file);
         }
     }
 }

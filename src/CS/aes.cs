@@ -8,14 +8,17 @@ namespace pelbenix
         {
             byte[] encryptedData;
 
-            RijndaelManaged rDel = new RijndaelManaged();
-            rDel.Key = key;
-            rDel.Mode = CipherMode.ECB;
-            rDel.Padding = PaddingMode.None;
+            using (RijndaelManaged rDel = new RijndaelManaged())
+            {
+                rDel.Key = key;
+                rDel.Mode = CipherMode.ECB;
+                rDel.Padding = PaddingMode.None;
 
-            ICryptoTransform cTransform = rDel.CreateEncryptor();
-
-            encryptedData = cTransform.TransformFinalBlock(toEncrypt, 0, toEncrypt.Length);
+                using (ICryptoTransform cTransform = rDel.CreateEncryptor())
+                {
+                    encryptedData = cTransform.TransformFinalBlock(toEncrypt, 0, toEncrypt.Length);
+                }
+            }
 
             return encryptedData;
         }
@@ -24,14 +27,17 @@ namespace pelbenix
         {
             byte[] plainOriginalArr;
 
-            RijndaelManaged rDel = new RijndaelManaged();
-            rDel.Key = key;
-            rDel.Mode = CipherMode.ECB;
-            rDel.Padding = PaddingMode.None;
+            using (RijndaelManaged rDel = new RijndaelManaged())
+            {
+                rDel.Key = key;
+                rDel.Mode = CipherMode.ECB;
+                rDel.Padding = PaddingMode.None;
 
-            ICryptoTransform cTransform = rDel.CreateDecryptor();
-
-            plainOriginalArr = cTransform.TransformFinalBlock(toDecrypt, 0, toDecrypt.Length);
+                using (ICryptoTransform cTransform = rDel.CreateDecryptor())
+                {
+                    plainOriginalArr = cTransform.TransformFinalBlock(toDecrypt, 0, toDecrypt.Length);
+                }
+            }
 
             return plainOriginalArr;
         }

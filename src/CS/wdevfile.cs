@@ -334,7 +334,8 @@ namespace jalroRio.norsario
                 System.Text.RegularExpressions.MatchCollection m = r.Matches(wdevString);
                 if (m.Count > 0)
                 {
-                    restr = m[0].Value;
+                    restr = m[0].Value.Replace("@5001 ", "");
+                    restr = restr.Remove(restr.IndexOf(';'));
                 }
             }
             return restr;
@@ -378,7 +379,7 @@ namespace jalroRio.norsario
             System.Text.RegularExpressions.Regex r = new System.Text.RegularExpressions.Regex(@"@7000 (.+);",
                 System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             System.Text.RegularExpressions.MatchCollection m = r.Matches(wdevString);
-            if (m.Count > 0)
+            if (filevalidFlag && m.Count > 0)
             {
                 re = m[0].Value;
                 re = re.Replace("@enter", "\r\n");
@@ -396,7 +397,7 @@ namespace jalroRio.norsario
             System.Text.RegularExpressions.Regex r = new System.Text.RegularExpressions.Regex(@"@8000 (.+);",
                 System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             System.Text.RegularExpressions.MatchCollection m = r.Matches(wdevString);
-            if (m.Count > 0)
+            if (filevalidFlag && m.Count > 0)
             {
                 re = m[0].Value;
                 re = re.Replace("@enter", "\r\n");

@@ -7,7 +7,7 @@ namespace jalroRio
         //固件版本 h.w.f: 两位十六进制, 一位, 一位 (同升级文件名)
         public static string get_devicefirmwareVersionl(ushort FWVersion)
         {
-            return ((FWVersion >> 8) & 0xff).ToString() + "." + ((FWVersion >> 4) & 0xf).ToString() + "." + (FWVersion & 0xf).ToString();
+            return ((FWVersion >> 8) & 0xff).ToString("X") + "." + ((FWVersion >> 4) & 0xf).ToString("X") + "." + (FWVersion & 0xf).ToString("X");
         }
 
         //每个鼠标页的键数量，来自产品的 .wdev 文件

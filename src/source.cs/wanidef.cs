@@ -45,23 +45,22 @@ namespace jalroRio
         public byte[] readVersion(string filename)
         {
             byte[] buffer = new byte[11];
-            FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
-            BinaryReader sr1 = new BinaryReader(fs);
-            sr1.BaseStream.Seek(0, SeekOrigin.Begin);
-            int x=1;
-            while ((sr1.PeekChar() > -1) && (x < 11))
+            using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
+            using (BinaryReader sr1 = new BinaryReader(fs))
             {
-                byte oneByte = sr1.ReadByte();
-                buffer[x] = oneByte;
-                x++;
+                sr1.BaseStream.Seek(0, SeekOrigin.Begin);
+                int x=1;
+                while ((sr1.BaseStream.Position < sr1.BaseStream.Length) && (x < 11))
+                {
+                    byte oneByte = sr1.ReadByte();
+                    buffer[x] = oneByte;
+                    x++;
+                }
+                if (x >= 11)
+                    buffer[0] = 1;
+                else
+                    buffer[0] = 0;
             }
-            if (x >= 10)
-                buffer[0] = 1;
-            else
-                buffer[0] = 0;
-
-            sr1.Close();
-            fs.Close();
             return buffer;
         }
         //计算一个文件的MD5并添加到该文件中，用于识别是否被修改过，一旦修改过，文件将会拒绝装载
@@ -174,69 +173,69 @@ namespace jalroRio
         {
             int result = 1;
             byte[] versiondata = new byte[11];
-            FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
-            BinaryReader sr1 = new BinaryReader(fs);
-            sr1.BaseStream.Seek(0, SeekOrigin.Begin);
-            int x = 1;
-            while ((sr1.PeekChar() > -1)&&(x<11))
+            using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
+            using (BinaryReader sr1 = new BinaryReader(fs))
             {
-                byte oneByte = sr1.ReadByte();
-                versiondata[x] = oneByte;
-                x++;
-            }
-            if (x >= 10)
-            {
-                UInt16 devicetype = BitConverter.ToUInt16(versiondata, 1);
-                UInt32 fileversionPID = BitConverter.ToUInt32(versiondata, 3);
-                UInt16 fileversionHW = BitConverter.ToUInt16(versiondata, 7);
-                UInt16 fileversionFW = BitConverter.ToUInt16(versiondata, 9);
-                if ((fileversionPID == deviceinfo.version.pid)  ||
-                        (deviceinfo.version.PID == 0xFFFFFFFF))
+                sr1.BaseStream.Seek(0, SeekOrigin.Begin);
+                int x = 1;
+                while ((sr1.BaseStream.Position < sr1.BaseStream.Length)&&(x<11))
                 {
-                    result = 0;//ok
-                    if (readType == 0)//all data
+                    byte oneByte = sr1.ReadByte();
+                    versiondata[x] = oneByte;
+                    x++;
+                }
+                if (x >= 11)
+                {
+                    UInt16 devicetype = BitConverter.ToUInt16(versiondata, 1);
+                    UInt32 fileversionPID = BitConverter.ToUInt32(versiondata, 3);
+                    UInt16 fileversionHW = BitConverter.ToUInt16(versiondata, 7);
+                    UInt16 fileversionFW = BitConverter.ToUInt16(versiondata, 9);
+                    if ((fileversionPID == deviceinfo.version.pid)  ||
+                            (deviceinfo.version.PID == 0xFFFFFFFF))
                     {
-                        dpidata = sr1.ReadBytes(dpidata.Length);
-                        wintable = sr1.ReadBytes(wintable.Length);
-                        appletable = sr1.ReadBytes(appletable.Length);
-                        androidtable = sr1.ReadBytes(androidtable.Length);
-                        spectable = sr1.ReadBytes(spectable.Length);
-                        sensordpitable = sr1.ReadBytes(sensordpitable.Length);
-                        devicestatedata = sr1.ReadBytes(devicestatedata.Length);
+                        result = 0;//ok
+                        if (readType == 0)//all data
+                        {
+                            dpidata = sr1.ReadBytes(dpidata.Length);
+                            wintable = sr1.ReadBytes(wintable.Length);
+                            appletable = sr1.ReadBytes(appletable.Length);
+                            androidtable = sr1.ReadBytes(androidtable.Length);
+                            spectable = sr1.ReadBytes(spectable.Length);
+                            sensordpitable = sr1.ReadBytes(sensordpitable.Length);
+                            devicestatedata = sr1.ReadBytes(devicestatedata.Length);
+
+                        }
+                        else if (readType == 1)//dpi only
+                        {
+                            dpidata = sr1.ReadBytes(dpidata.Length);
+                        }
+                        else if (readType == 2)
+                        {
+                            sr1.ReadBytes(dpidata.Length);
+
+                            Array.Copy(sr1.ReadBytes(wintable.Length), (int)wanidef.WHEEL_TABLE_ADDRESS, wintable, (int)(wanidef.WHEEL_TABLE_ADDRESS), 192);
+                            Array.Copy(sr1.ReadBytes(wintable.Length), (int)wanidef.WHEEL_TABLE_ADDRESS, appletable, (int)(wanidef.WHEEL_TABLE_ADDRESS), 192);
+                            Array.Copy(sr1.ReadBytes(wintable.Length), (int)wanidef.WHEEL_TABLE_ADDRESS, androidtable, (int)(wanidef.WHEEL_TABLE_ADDRESS), 192);
+                            Array.Copy(sr1.ReadBytes(spectable.Length), (int)wanidef.WHEEL_TABLE_ADDRESS, spectable, (int)(wanidef.WHEEL_TABLE_ADDRESS), 256);
+                        }
+                        else if (readType == 3)
+                        {
+                            sr1.ReadBytes(dpidata.Length);
+                            Array.Copy(sr1.ReadBytes(wintable.Length), wintable, wanidef.WHEEL_TABLE_ADDRESS);
+                            Array.Copy(sr1.ReadBytes(wintable.Length), appletable, wanidef.WHEEL_TABLE_ADDRESS);
+                            Array.Copy(sr1.ReadBytes(wintable.Length), androidtable, wanidef.WHEEL_TABLE_ADDRESS);
+                            Array.Copy(sr1.ReadBytes(spectable.Length), spectable, wanidef.WHEEL_TABLE_ADDRESS);
+                        }
+
+
 
                     }
-                    else if (readType == 1)//dpi only
-                    {
-                        dpidata = sr1.ReadBytes(dpidata.Length);
-                    }
-                    else if (readType == 2)
-                    {
-                        sr1.ReadBytes(dpidata.Length);
-
-                        Array.Copy(sr1.ReadBytes(wintable.Length), (int)wanidef.WHEEL_TABLE_ADDRESS, wintable, (int)(wanidef.WHEEL_TABLE_ADDRESS), 192);
-                        Array.Copy(sr1.ReadBytes(wintable.Length), (int)wanidef.WHEEL_TABLE_ADDRESS, appletable, (int)(wanidef.WHEEL_TABLE_ADDRESS), 192);
-                        Array.Copy(sr1.ReadBytes(wintable.Length), (int)wanidef.WHEEL_TABLE_ADDRESS, androidtable, (int)(wanidef.WHEEL_TABLE_ADDRESS), 192);
-                        Array.Copy(sr1.ReadBytes(spectable.Length), (int)wanidef.WHEEL_TABLE_ADDRESS, spectable, (int)(wanidef.WHEEL_TABLE_ADDRESS), 256);
-                    }
-                    else if (readType == 3)
-                    {
-                        sr1.ReadBytes(dpidata.Length);
-                        Array.Copy(sr1.ReadBytes(wintable.Length), wintable, wanidef.WHEEL_TABLE_ADDRESS);
-                        Array.Copy(sr1.ReadBytes(wintable.Length), appletable, wanidef.WHEEL_TABLE_ADDRESS);
-                        Array.Copy(sr1.ReadBytes(wintable.Length), androidtable, wanidef.WHEEL_TABLE_ADDRESS);
-                        Array.Copy(sr1.ReadBytes(spectable.Length), spectable, wanidef.WHEEL_TABLE_ADDRESS);
-                    }
-
-
-
+                }
+                else
+                {
+                    result = 2;//file fail
                 }
             }
-            else
-            {
-                result = 2;//file fail
-            }
-            sr1.Close();
-            fs.Close();
             return result;
         }
 
@@ -277,6 +276,7 @@ namespace jalroRio
             catch (Exception ex)
             {
                 Console.WriteLine("Exception during processing {0}", ex);
+                throw;
             }
         }
 
@@ -325,6 +325,7 @@ namespace jalroRio
             catch (Exception ex)
             {
                 Console.WriteLine("Exception during processing {0}", ex);
+                throw;
             }
         }
 
@@ -348,6 +349,10 @@ namespace jalroRio
                 {
 
                     Console.WriteLine(theEntry.Name);
+                    if (!Path.GetFullPath(extractPath + theEntry.Name).StartsWith(Path.GetFullPath(extractPath)))
+                    {
+                        continue;
+                    }
 
                     string directoryName = Path.GetDirectoryName(theEntry.Name);
                     string fileName = Path.GetFileName(theEntry.Name);

@@ -351,6 +351,7 @@ namespace jalroRio
                             defbytes[(9+newWritelen6)] = 0x00;
                             newWritelen6++;
                         }
+                        lastch = tempstr;
                         for (int j = 0; j < keyncodeTable.Length / 2; j++)
                         {
                             if(tempstr==keyncodeTable[j,0])

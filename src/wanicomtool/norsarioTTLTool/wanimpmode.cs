@@ -102,9 +102,13 @@ namespace jalroRio.norsario
                         starindex = matches.Count;
                     }
                 }
+                else
+                {
+                    return;
+                }
             }          
             FileStream fs = new FileStream(pathname, FileMode.OpenOrCreate, FileAccess.ReadWrite);
-            StreamWriter sw = new StreamWriter(fs);
+            StreamWriter sw = new StreamWriter(fs, System.Text.Encoding.Default);
             sw.BaseStream.Seek(0, SeekOrigin.End);
             sw.WriteLine("@1000 " + (starindex+1).ToString() + "#" + record);
             sw.Flush();
