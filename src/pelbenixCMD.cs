@@ -260,7 +260,7 @@ namespace pelbenix
 
         public bool usb_send(byte[] cmd_data)
         {
-            bool ret = false;
+            bool ret = true;
             if (usbDongle != null)
             {
                 ret = usbDongle.usbSendData(cmd_data);
@@ -388,6 +388,8 @@ namespace pelbenix
         public bool set_hostName_request(string strName)
         {
             byte[] cmdData = Encoding.UTF8.GetBytes(strName);
+            if (cmdData.Length > 22)
+                return false;
 
             byte[] temp = new byte[32];
             temp[0] = (byte)(PELBENIXCMD.AG_USB_DONGLE_NAME_NEW);

@@ -19,6 +19,8 @@ namespace TTW1.Tests
         // the device's memory: tables by flash address, the 40-byte work state under StateAddress
         public static readonly Dictionary<int, byte[]> Device = new Dictionary<int, byte[]>();
         public static int Answered;
+        // how many CRC checks still to answer wrong
+        public static int CrcWrong;
         public static uint DfuCrc;
 
         public static string Hex(byte[] data)
@@ -178,8 +180,9 @@ namespace TTW1.Tests
                             Bags(command, command == 17 ? Memory(StateAddress, 40) : command == 25 ? Encoding.ASCII.GetBytes("DEV42") : new byte[63]);
                         }
                         break;
-                    case 15://CRC check: right
-                        Report(App.Dongle, 0xf2, 6, (byte)(0x80 | command), r[3], 1, 0);
+                    case 15://CRC check: right, or wrong while CrcWrong counts
+                        Report(App.Dongle, 0xf2, 6, (byte)(0x80 | command), r[3], 1, (byte)(CrcWrong > 0 ? 1 : 0));
+                        CrcWrong = Math.Max(0, CrcWrong - 1);
                         break;
                     default://writes: the bag is acknowledged
                         Report(App.Dongle, 0xf2, 5, (byte)(0x80 | command), r[3], 0);

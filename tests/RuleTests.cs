@@ -117,6 +117,36 @@ namespace TTW1.Tests
             byte[] copy = App.Sent(App.Dongle).Find(r => r[0] == 0xf2 && (r[2] & 0x3f) == 16);
             Assert.Equal(0x32800 + 1024, BitConverter.ToInt32(copy, 5 + 12));
             Assert.Single(App.Sent(App.Dongle), r => r[0] == 0xf2 && (r[2] & 0x3f) == 12);
+
+            // the device finds the block's CRC wrong: the block is sent again, and copied only once it is right
+            App.Mark();
+            Rf.CrcWrong = 1;
+            App.Title("5#8#0#0#8#22#12#1;0005");
+            App.Title("5#5#2");
+            Rf.Serve("page< app_callback('5#11#2#')");
+            Assert.Contains("FLASH_CRC_WRONG", App.Text());
+            Assert.Equal(2, App.Sent(App.Dongle).Count(r => r[0] == 0xf2 && (r[2] & 0x3f) == 12));
+            Assert.Single(App.Sent(App.Dongle), r => r[0] == 0xf2 && (r[2] & 0x3f) == 16);
+        }
+
+        [Fact]
+        public void Key_of_the_second_key_set_is_written_to_its_own_slot()
+        {
+            pelbenix.norsarioDevice device = new pelbenix.norsarioDevice();
+            for (int mode = 0; mode < 6; mode++)
+            {
+                byte[] expected = new byte[3072];
+                byte[] table = new byte[3072];
+                device.add_newkeyscode(0, 0, mode, 1, 3, 0x1234, ref expected);
+                device.add_newkeys(0, mode, 1, 3, 0x1234, ref table);
+                Assert.Equal(expected, table);
+            }
+        }
+
+        [Fact]
+        public void Dongle_name_longer_than_its_report_is_refused()
+        {
+            Assert.False(new pelbenix.pelbenixDFU().set_hostName_request(new string('n', 29)));
         }
 
         [Fact]

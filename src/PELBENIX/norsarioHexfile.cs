@@ -289,7 +289,7 @@ namespace pelbenix
             }
 
             flash_lowAdd &= (uint.MaxValue - (pageSize - 1));
-            if ((flash_highAdd & 0x3ff) > 0)
+            if ((flash_highAdd & (pageSize - 1)) > 0)
             {
                 flash_highAdd &= (uint.MaxValue - (pageSize - 1));
                 flash_highAdd += pageSize;

@@ -219,6 +219,7 @@ namespace nRFreadyPairing
             if (findDeviceTimer.Enabled == true) return;  //如果已经开启定时器，则直接跳出
 
             findDeviceTimer.Stop();                    //定时器处于关闭状态
+            findDeviceTimer.Elapsed -= new ElapsedEventHandler(finddevicetimer_UpdateFirmware);
             findDeviceTimer.Elapsed += new ElapsedEventHandler(finddevicetimer_UpdateFirmware);//定时器工作，绑定函数
             findDeviceTimer.Interval = timems;  //设置定时时间间隔（毫秒）
             findDeviceTimer.Start();                   //开启定时器
@@ -262,6 +263,7 @@ namespace nRFreadyPairing
         private void dfuTimer_start(int timems)
         {
             dfutimer.Stop();                    //定时器处于关闭状态
+            dfutimer.Elapsed -= new ElapsedEventHandler(timer_UpdateFirmware);
             dfutimer.Elapsed += new ElapsedEventHandler(timer_UpdateFirmware);//定时器工作，绑定函数
             dfutimer.Interval = timems;  //设置定时时间间隔（毫秒）
             dfutimer.Start();                   //开启定时器
@@ -470,6 +472,7 @@ namespace nRFreadyPairing
         private void pelbenixTimer_start(int timems)
         {
             pelbenix_intimer.Stop();                    //定时器处于关闭状态
+            pelbenix_intimer.Elapsed -= new ElapsedEventHandler(pelbenix_timerdo);
             pelbenix_intimer.Elapsed += new ElapsedEventHandler(pelbenix_timerdo);//定时器工作，绑定函数
             pelbenix_intimer.Interval = timems;  //设置定时时间间隔（毫秒）
             pelbenix_intimer.Start();                   //开启定时器
@@ -1106,7 +1109,7 @@ namespace nRFreadyPairing
             bool returnvalue = false;
             uint pid = PID & (uint)0xfffffff0;
             string filename = filefullname.Substring(filefullname.LastIndexOf('\\') + 1);
-            filename = filefullname.Substring(filefullname.LastIndexOf('/') + 1);
+            filename = filename.Substring(filename.LastIndexOf('/') + 1);
             if(filename.Length<32)
             {
                 return false;
@@ -1890,6 +1893,7 @@ namespace nRFreadyPairing
                         {
                             jalroRio.appConfig.update_sysconfigData("Language", thenewTtitle[1]);
                             firmwareLanguage = Int32.Parse(thenewTtitle[1]);
+                            languagefileflag = true;
                             jalroRio.waniweb.webStartfinddevice(webKitBrowser1, firmwareLanguage);
                             break;
                         }

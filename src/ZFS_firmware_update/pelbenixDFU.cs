@@ -101,7 +101,7 @@ namespace pelbenix
         
         private bool usb_send(byte[] cmd_data)
         {
-            bool result = false;
+            bool result = true;
             if(usbDongle!=null) {
                 result = usbDongle.usbSendData(cmd_data);
             }
@@ -632,6 +632,10 @@ namespace pelbenix
                     wanihexfile.dfu_flag = wanihexfile.ERR_FMT;
                 }
             }
+            else
+            {
+                wanihexfile.dfu_flag = wanihexfile.ERR_FMT;
+            }
             retval = wanihexfile.dfu_flag;
             return retval;
          }
@@ -765,6 +769,7 @@ namespace pelbenix
         public bool set_hostName_request(string strName)
         {
             byte[] sdata1 = Encoding.UTF8.GetBytes(strName);
+            if (sdata1.Length > 28) return false;
             byte[] sdata = new byte[32];
             sdata[0] = (byte)DFUCMD.AG_USB_DONGLE_NAME_NEW;
             sdata[1] = 0x01;

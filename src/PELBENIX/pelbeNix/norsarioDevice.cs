@@ -808,7 +808,7 @@ namespace pelbenix
                             }
                             goto case FLASH_UPDATE_MODE_STED_T.FLASH_UPDATE_COPY;
                         case FLASH_UPDATE_MODE_STED_T.FLASH_UPDATE_COPY:
-                            if (flash_copy_needflag)
+                            if (flash_copy_needflag && (flash_isright_flag || !flash_crc_needflag))
                             {
                                 if (tx_finish_flag && rx_finish_flag)
                                 {
@@ -1270,7 +1270,7 @@ namespace pelbenix
                                             deviceInfo.version.FWVersion = (ushort)(ackData[index + 8] | (ackData[index + 9] << 8));
                                             deviceInfo.version.pid = deviceInfo.version.PID >> 4;
 
-                                            ushort bootVersion = (ushort)(ackData[25] | (ackData[26] << 11));
+                                            ushort bootVersion = (ushort)(ackData[25] | (ackData[26] << 8));
                                             Console.Write("bootVersion:{0}",bootVersion);
                                             this.dfu_start_event(deviceInfo.version.pid);
 
@@ -1414,7 +1414,7 @@ namespace pelbenix
                                         if((mp_flag&0x03)==0)
                                             System.Array.Copy(ackData, 17, mp_hwdata, 44, 6);
 
-                                        ushort bootVersion = (ushort)(ackData[25] | (ackData[26] << 11));
+                                        ushort bootVersion = (ushort)(ackData[25] | (ackData[26] << 8));
                                         Console.Write("bootVersion:{0}",bootVersion);
                                         if ((mp_flag & 0x01) == 0x01)
                                             mp_step = MPMODE_STED_T.MD5_NEWFROMUSB;
@@ -2156,7 +2156,7 @@ namespace pelbenix
             int key_offset = mousepage * page_offset * 8 + keyindex * 8;
             if (mode > 2)
             {
-                mode -= 2;
+                mode -= 3;
                 key_offset += 1408;
             }
             byte[] keycodeData=new byte[8];
