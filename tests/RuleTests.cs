@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace TTW1.Tests
@@ -161,6 +165,51 @@ namespace TTW1.Tests
             jalroRio.norsario.wdevfile wdev = new jalroRio.norsario.wdevfile();
             wdev.get_wdevstring(pid);
             Assert.Equal("Fn+F1", wdev.get_deviceFixedkey());
+        }
+
+        [Fact]
+        public void Web_downloads_keep_the_page_text_and_end_when_the_file_is_missing_or_cut_short()
+        {
+            // a page read in pieces of 1024 bytes: a double-byte character split between two reads stays whole
+            string text = "a" + new string('\u4e2d', 1000);
+            App.WebFiles["gb.html"] = Encoding.GetEncoding("GB2312").GetBytes(text);
+            jalroRio.norsarioNet net = new jalroRio.norsarioNet();
+            string page = null;
+            net.get_downloadevent = (done, state) => page = done == 1 ? state.webpageCode : page;
+            net.start_downloadwebpage(App.WebRoot + "gb.html", jalroRio.norsarioNet.downloadType_t.WEBPAGECODEFILE_NETFILE);
+            App.Until(() => page != null, "page not read", 8);
+            Assert.Equal(text, page);
+
+            // a page with no link to the file asked for: the loading form says so and closes
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            App.WebFiles["links.html"] = Encoding.ASCII.GetBytes("<a href=\"http://downloads.example/files/other.txt\">other</a>");
+            jalroRio.FormLoadingnetfile.loadingnetfileEvent_t answer = jalroRio.FormLoadingnetfile.loadingnetfileEvent_t.NONE;
+            App.OnUi(() =>
+            {
+                jalroRio.FormLoadingnetfile form = new jalroRio.FormLoadingnetfile();
+                form.get_loadingnetfileEvent += (type, names) => answer = type;
+                form.start_downloadwebpagefile(0, "", App.WebRoot + "links.html", dir, "wanted.txt");
+            });
+            App.Until(() => answer == jalroRio.FormLoadingnetfile.loadingnetfileEvent_t.WEBPAGE_NOFILELINK, "no answer to a missing link", 8);
+
+            // an image whose server closes before the length it announced: the download ends, not done
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            new Thread(() =>
+            {
+                using (TcpClient client = server.AcceptTcpClient())
+                {
+                    NetworkStream stream = client.GetStream();
+                    stream.Read(new byte[4096], 0, 4096);
+                    byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: image/png\r\nContent-Length: 100\r\nConnection: close\r\n\r\n0123456789");
+                    stream.Write(reply, 0, reply.Length);
+                }
+                server.Stop();
+            }) { IsBackground = true }.Start();
+            int result = -1;
+            new Thread(() => result = new jalroRio.norsarioNet().SaveImageFromWeb("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/a.png", dir + "/", "cut")) { IsBackground = true }.Start();
+            App.Until(() => result >= 0, "the image download did not end", 8);
+            Assert.Equal(0, result);
         }
 
         [Fact]

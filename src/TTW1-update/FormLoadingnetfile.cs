@@ -436,6 +436,8 @@ namespace jalroRio
                         string str3 = data.Substring(index + 1, (data.Length - index) - 1);
                         if (!is_plainfilename(str3))
                         {
+                            this.get_loadingnetfileEvent(loadingnetfileEvent_t.WEBPAGE_NOFILELINK, this.webfilesname);
+                            base.Close();
                             return;
                         }
                         if (str3.IndexOf(".zip") >= 0)
@@ -445,13 +447,19 @@ namespace jalroRio
                         this.webfilesname.Add(this.weblinksDownloadPath + "\\" + str3);
                         this.labelfilename.Text = "1." + str3;
                         this.labelfilenumber.Text = "1";
-                        Match match = new Regex(str3 + "size=(.+);", RegexOptions.IgnoreCase).Match(this.webpage_code);
-                        string value = match.Groups[1].Value;
-                        this.progressBarDownload.Maximum = (int.Parse(value) / 0x400) + 1;
+                        Match match = new Regex(Regex.Escape(str3) + "size=(\\d+);", RegexOptions.IgnoreCase).Match(this.webpage_code);
+                        int value;
+                        int.TryParse(match.Groups[1].Value, out value);
+                        this.progressBarDownload.Maximum = (value / 0x400) + 1;
                         this.progressBarDownload.Step = 1;
                         this.progressBarDownload.Value = 0;
                         this.waninet.start_dowmload(data, this.weblinksDownloadPath + "\\" + str3, norsarioNet.downloadType_t.WEBPAGEFILE_NETFILE);
                     }
+                }
+                else
+                {
+                    this.get_loadingnetfileEvent(loadingnetfileEvent_t.WEBPAGE_NOFILELINK, this.webfilesname);
+                    base.Close();
                 }
             }
         }
@@ -489,9 +497,10 @@ namespace jalroRio
                     int num = this.weblinksList.Count - this.weblinksIndex;
                     this.labelfilename.Text = num.ToString() + "." + str2;
                     this.labelfilenumber.Text = this.weblinksList.Count.ToString();
-                    Match match = new Regex(str2 + "size=(.+);", RegexOptions.IgnoreCase).Match(this.webpage_code);
-                    string value = match.Groups[1].Value;
-                    this.progressBarDownload.Maximum = (int.Parse(value) / 0x400) + 1;
+                    Match match = new Regex(Regex.Escape(str2) + "size=(\\d+);", RegexOptions.IgnoreCase).Match(this.webpage_code);
+                    int value;
+                    int.TryParse(match.Groups[1].Value, out value);
+                    this.progressBarDownload.Maximum = (value / 0x400) + 1;
                     this.progressBarDownload.Step = 1;
                     this.progressBarDownload.Value = 0;
                     this.waninet.start_dowmload(data, this.weblinksDownloadPath + "\\" + str2, norsarioNet.downloadType_t.WEBPAGEFILES_NETFILE);

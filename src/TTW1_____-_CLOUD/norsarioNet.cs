@@ -201,30 +201,38 @@ namespace jalroRio
                 }
             }
             HttpWebRequest myReq = (HttpWebRequest)HttpWebRequest.Create(imgUrl);
-             myReq.UserAgent = "Mozilla/6.0\xA0(MSIE\xA06.0;\xA0Windows\xA0NT\xA05.1;\xA0Natas.Robot)";
+             myReq.UserAgent = "Mozilla/6.0\u00A0(MSIE\u00A06.0;\u00A0Windows\u00A0NT\u00A05.1;\u00A0Natas.Robot)";
            myReq.Timeout = 3000;
-            WebResponse myRes = myReq.GetResponse();
-            Stream myStream = myRes.GetResponseStream();
-            if (myRes.ContentType.ToLower().StartsWith("image/"))
+            using (WebResponse myRes = myReq.GetResponse())
+            using (Stream myStream = myRes.GetResponseStream())
             {
-                byte[] data = new byte[1024];//每次下载1Kb
-                int allSize = (int)myRes.ContentLength;//资源大小
-                int downedSize = 0;//已经下载的数据大小
-                if (fileName == "")
+                if (myRes.ContentType.ToLower().StartsWith("image/"))
                 {
-                    fileName = strFileName;
+                    byte[] data = new byte[1024];//每次下载1Kb
+                    int allSize = (int)myRes.ContentLength;//资源大小
+                    int downedSize = 0;//已经下载的数据大小
+                    if (fileName == "")
+                    {
+                        fileName = strFileName;
+                    }
+                    using (FileStream myFs = new FileStream(path + fileName + tmpstrPicExtension, FileMode.Create))
+                    {
+                        while (downedSize < allSize)
+                        {
+                            int downLength = myStream.Read(data, 0, 1024);//从网络流中读取1Kb
+                            if (downLength <= 0)
+                            {
+                                break;//连接提前关闭
+                            }
+                            myFs.Write(data, 0, downLength);//写入文件流
+                            downedSize += downLength;
+                        }
+                    }
+                    if (downedSize >= allSize)
+                    {
+                        result = 1;
+                    }
                 }
-                FileStream myFs = new FileStream(path + fileName + tmpstrPicExtension, FileMode.Create);
-                while (downedSize < allSize)
-                {
-                    int downLength = myStream.Read(data, 0, 1024);//从网络流中读取1Kb
-                    myFs.Write(data, 0, downLength);//写入文件流
-                    downedSize += downLength;
-                }
-                myFs.Close();
-                myStream.Close();
-                myRes.Close();
-                result = 1;
             }
 
             return result;
@@ -289,7 +297,9 @@ namespace jalroRio
                 if (bytesRead > 0)
                 {
                     // Convert file howHeader
-                    myRequestState.webpageCode += Encoding.GetEncoding("GB2312").GetString(myRequestState.BufferRead, 0, bytesRead);
+                    char[] chars = new char[myRequestState.webpageDecoder.GetCharCount(myRequestState.BufferRead, 0, bytesRead)];
+                    myRequestState.webpageDecoder.GetChars(myRequestState.BufferRead, 0, bytesRead, chars, 0);
+                    myRequestState.webpageCode += new string(chars);
                     // Now continue repeating these async reads
                     // Until there is nothing left to read
                     myRequestState.ResponseStream.BeginRead(myRequestState.BufferRead, 0, myRequestState.BufferRead.Length, new AsyncCallback(webpageReadCallback), myRequestState);
@@ -336,6 +346,7 @@ namespace jalroRio
             myRequestState.Request = request;
             myRequestState.SavePath = "";
             myRequestState.webpageCode = "";
+            myRequestState.webpageDecoder = Encoding.GetEncoding("GB2312").GetDecoder();
             myRequestState.dowmloadType = type;
             // Start the asynchronous request.
             IAsyncResult result =
@@ -455,6 +466,7 @@ namespace jalroRio
         {
             Stream st = null;
             Stream so = null;
+            WebResponse wr = null;
             string success = "Fail,please maysure your network flow";
             try
             {
@@ -466,7 +478,7 @@ namespace jalroRio
                 url = url.Trim();
                 HttpWebRequest myreq = (HttpWebRequest)HttpWebRequest.Create(url);
                 myreq.Timeout = 6000;
-                WebResponse wr = myreq.GetResponse();
+                wr = myreq.GetResponse();
                 bar.Maximum = (int)(wr.ContentLength / 1024);
                 bar.Step = 1;
                 bar.Value = 0;
@@ -500,6 +512,10 @@ namespace jalroRio
                 if (so != null)
                 {
                     so.Close();
+                }
+                if (wr != null)
+                {
+                    wr.Close();
                 }
             }
 
@@ -547,12 +563,13 @@ namespace jalroRio
         public string GetPageSource(string URL)
         {
             HttpWebRequest webReq = (HttpWebRequest)HttpWebRequest.Create(new Uri(URL));
-            HttpWebResponse wr = (HttpWebResponse)webReq.GetResponse();
             webReq.Method = "Get";
             webReq.KeepAlive = false;
-
-            StreamReader strmReader = new StreamReader(wr.GetResponseStream(), Encoding.GetEncoding("GB2312"));
-            return strmReader.ReadToEnd();
+            using (HttpWebResponse wr = (HttpWebResponse)webReq.GetResponse())
+            using (StreamReader strmReader = new StreamReader(wr.GetResponseStream(), Encoding.GetEncoding("GB2312")))
+            {
+                return strmReader.ReadToEnd();
+            }
         }
         /// <summary>
         /// 获取一个HTML文件中的超链接
@@ -594,6 +611,8 @@ namespace jalroRio
             public downloadType_t dowmloadType { get; set; }
 
             public string webpageCode { get; set; }
+
+            public Decoder webpageDecoder { get; set; }
 
             public int BUFFER_SIZE { get; set; }
 
@@ -969,7 +988,7 @@ namespace jalroRio
         {
             bool success = false;
             string filenameonly = filepath.Substring(filepath.LastIndexOf('\\') + 1, filepath.Length - filepath.LastIndexOf('\\') - 1);          
-            filenameonly = filenameonly.Substring(filepath.LastIndexOf('/') + 1, filenameonly.Length - filepath.LastIndexOf('/') - 1);
+            filenameonly = filenameonly.Substring(filenameonly.LastIndexOf('/') + 1, filenameonly.Length - filenameonly.LastIndexOf('/') - 1);
             filenameonly = filenameonly.Remove(filenameonly.LastIndexOf('.'));
             if (fileStr == "")
             {
