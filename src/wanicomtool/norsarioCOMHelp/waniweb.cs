@@ -347,7 +347,6 @@ namespace jalroRio
                         string tempstr = keycode.Substring(i, 1);
                         if (tempstr != "" && tempstr==lastch)
                         {
-                            lastch="";
                             defbytes[(9+newWritelen6)] = 0x00;
                             newWritelen6++;
                         }
