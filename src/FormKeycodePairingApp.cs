@@ -589,10 +589,10 @@ namespace nRFreadyPairing
         {            
             switch (event_code)
             {
-                case 100:
+                case (int)pelbenix.pelbenixCMD.EVENTCODE.ERROR_EVENT:
                     System.Console.WriteLine(get_languageText("USB cannot send out data"));
                     break;
-                case 103:
+                case (int)pelbenix.pelbenixCMD.EVENTCODE.GET_USB_NAME_EVENT:
                     pelbenixName_readFlag = true;
                     
                     pelbenixCMD.get_hostSpecID_request();
@@ -609,43 +609,43 @@ namespace nRFreadyPairing
                         jalroRio.waniweb.webgetcurrentPage(webKitBrowser1);
                     }
                     break;
-                case 112:
+                case (int)pelbenix.pelbenixCMD.EVENTCODE.GET_DEVICEINFO_EVENT:
                     if (webpage_home_flag == true)
                     {
                         jalroRio.waniweb.webSenddeviceinfo(webKitBrowser1, pelbenixCMD.deviceinfo);//用于更新升级后的显示
                     }                  
                     break;
-                case 105:
+                case (int)pelbenix.pelbenixCMD.EVENTCODE.SET_USB_NAME_EVENT:
                     System.Console.WriteLine(get_languageText("USB name has been updated"));                                            
                     break;
-                case 106:
+                case (int)pelbenix.pelbenixCMD.EVENTCODE.START_RFTEST_EVENT:
                     System.Console.WriteLine(get_languageText("Set RF test  parameter success"));                                            
                     break;
-                case 107:
+                case (int)pelbenix.pelbenixCMD.EVENTCODE.STOP_RFTEST_EVENT:
                     System.Console.WriteLine(get_languageText("Stop RF test!"));
                     break;
-                case 108:
+                case (int)pelbenix.pelbenixCMD.EVENTCODE.START_PAIR_EVENT:
                     System.Console.WriteLine(get_languageText("Enable Pair mode"));
                     break;
-                case 111:
+                case (int)pelbenix.pelbenixCMD.EVENTCODE.STOP_PAIR_EVENT:
                     System.Console.WriteLine(get_languageText("Disable Pair mode"));
                     break;
                                
-                case 0:
+                case (int)pelbenix.pelbenixDFU.EVENTCODE.ERROR_EVENT:
                     System.Console.WriteLine(get_languageText("USB cannot send out data"));
                     break;
-                case 5://jump to bootload mode success
+                case (int)pelbenix.pelbenixDFU.EVENTCODE.DFU_FINISH_EVENT://jump to bootload mode success
                     System.Console.WriteLine(get_languageText("Reconnecting.."));
                     jalroRio.waniweb.web_usbUpdatetooltrip(webKitBrowser1, 3);
                     start_dfu_flag = false;
                     finish_dfu_flag = true;
                     dfu_usb_disconnect();
                     break;
-                case 6://jump to hostlist false
+                case (int)pelbenix.pelbenixDFU.EVENTCODE.DFU_FAILCRC_EVENT://jump to hostlist false
                     jalroRio.waniweb.web_usbUpdateFail(webKitBrowser1);
                     break;
 
-                case 3:
+                case (int)pelbenix.pelbenixDFU.EVENTCODE.GET_USB_NAME_EVENT:
                     dfuusbName_readFlag = true;
                     dfuTimer_stop();
                     if (start_dfu_flag == true)
@@ -672,12 +672,12 @@ namespace nRFreadyPairing
                     }
                     System.Console.WriteLine(get_languageText("Find DFU USB: ") + pelbenixDFU.usbInfo.Name.Substring(1));
                     break;
-                case 4:
+                case (int)pelbenix.pelbenixDFU.EVENTCODE.SET_USB_NAME_EVENT:
                     System.Console.WriteLine(get_languageText("USB name has been updated"));
                     break;
 
 
-                case 7:
+                case (int)pelbenix.pelbenixDFU.EVENTCODE.DFU_STED_START_EVENT:
                     if (updatefromFile == false)
                     {
                         jalroRio.waniweb.web_findbar_setPer(webKitBrowser1, (int)0);
@@ -687,7 +687,7 @@ namespace nRFreadyPairing
                         this.progressBarUpdate.Value =0;    
                     }
                     break;
-                case 8:
+                case (int)pelbenix.pelbenixDFU.EVENTCODE.DFU_STED_EVENT:
                     if (updatefromFile == false)
                     {
                         jalroRio.waniweb.web_findbar_performStep(webKitBrowser1);
@@ -697,7 +697,7 @@ namespace nRFreadyPairing
                         this.progressBarUpdate.PerformStep();
                     }
                     break;
-                case 9:
+                case (int)pelbenix.pelbenixDFU.EVENTCODE.DFU_STED_END_EVENT:
                     if (updatefromFile == true)
                     {
                         this.progressBarUpdate.Value = this.progressBarUpdate.Maximum;
@@ -706,7 +706,7 @@ namespace nRFreadyPairing
                     }
                     break;
 
-                case 202:
+                case (int)pelbenix.norsarioDevice.EVENTCODE.FIND_DEVICE_EVENT:
                     {
                         bool addflag = true;
                         if(findDeviceNumber==0)
@@ -739,10 +739,10 @@ namespace nRFreadyPairing
                         pelbenixCMD.norsarioDevice.norsarioDevice_find(0, findrng);
                     }
                     break;
-                case 204:
+                case (int)pelbenix.norsarioDevice.EVENTCODE.UPDATE_NAME_EVENT:
                     System.Console.WriteLine(get_languageText("Device name has been updated")+":" + pelbenixCMD.norsarioDevice.deviceInfo.Name);
                     break;
-                case 236:
+                case (int)pelbenix.norsarioDevice.EVENTCODE.DEVICE_ALL_BAR_EVENT:
                     if (updatefromFile == false)
                     {
                         jalroRio.waniweb.web_findbar_performStep(webKitBrowser1);
@@ -753,7 +753,7 @@ namespace nRFreadyPairing
                     }
                     break;
 
-                case 208:
+                case (int)pelbenix.norsarioDevice.EVENTCODE.GET_DEVICE_ALL_EVENT:
                     deviceloaded_flag = true;
                     this.devicestate_data = pelbenixCMD.norsarioDevice.workState.out_data();
                     Array.Copy(pelbenixCMD.norsarioDevice.sys_mode_dpiData, sys_mode_dpiData, sys_mode_dpiData.Length);
@@ -767,11 +767,11 @@ namespace nRFreadyPairing
                     jalroRio.waniweb.webopen_devicepage(webKitBrowser1, pelbenixCMD.norsarioDevice.deviceInfo.version.PID);
                     break;
 
-                case 237:
+                case (int)pelbenix.norsarioDevice.EVENTCODE.LOADERBAR_UPDATESTEP_EVENT:
                     jalroRio.waniweb.webbar_devicebar_performStep(webKitBrowser1);
                     break;
 
-                case 222://jump to boot mode success
+                case (int)pelbenix.norsarioDevice.EVENTCODE.DFU_UPDATE_START://jump to boot mode success
                     System.Console.WriteLine(get_languageText("Start to update the Device firmware"));
                
                     if (updatefromFile == false)
@@ -784,10 +784,10 @@ namespace nRFreadyPairing
                         this.buttonUpdate.Text = "Re-start";
                     }
                     break;
-                case 238:
+                case (int)pelbenix.norsarioDevice.EVENTCODE.DFU_WAITFORDEVICERESET:
                     System.Console.WriteLine("wait for device reset");
                     break;
-                case 224:
+                case (int)pelbenix.norsarioDevice.EVENTCODE.DFU_UPDATE_SUCCESS:
                     System.Console.WriteLine(get_languageText("Device firmware update finish"));
                     if (updatefromFile == false)
                     {
@@ -800,7 +800,7 @@ namespace nRFreadyPairing
                     }
                    
                     break;
-                case 228:
+                case (int)pelbenix.norsarioDevice.EVENTCODE.DFU_STED_EVENT:
                     if (updatefromFile == false)
                     {
                         jalroRio.waniweb.webbar_devicebar_performStep(webKitBrowser1);
@@ -811,37 +811,37 @@ namespace nRFreadyPairing
                       
                     }
                     break;
-                case 229:
+                case (int)pelbenix.norsarioDevice.EVENTCODE.DFU_STED_END_EVENT:
                     if (updatefromFile == true)
                     {
                         this.progressBarUpdate.Value = this.progressBarUpdate.Maximum;
                     }
                     break;
-                case 230:
+                case (int)pelbenix.norsarioDevice.EVENTCODE.HEXFILE_ID_ERROR:
                     {
                         jalroRio.waniweb.web_deviceUpdatetooltrip(webKitBrowser1, 3);
                         break;
                     }
-                case 201:
+                case (int)pelbenix.norsarioDevice.EVENTCODE.CMD_TIME_OUT:
                     System.Console.WriteLine(get_languageText("Device cmd time out"));
                     if (working_state == WORKING_STATE.ON_DEVICE_FIND)
                     {
                         pelbenixCMD.norsarioDevice.norsarioDevice_find(0, findrng);
                     }
                     break;
-                case 219:
+                case (int)pelbenix.norsarioDevice.EVENTCODE.FLASH_CRC_RIGHT:
                     System.Console.WriteLine("FLASH_CRC_RIGHT");
                     run_tableupdateDevice(true);
                     break;
-                case 220:
+                case (int)pelbenix.norsarioDevice.EVENTCODE.FLASH_CRC_WRONG:
                     System.Console.WriteLine("FLASH_CRC_WRONG");
                     System.Console.WriteLine(get_languageText("Data update crc wrong"));
                     run_tableupdateDevice(false);
                     break;
-                case 210:
+                case (int)pelbenix.norsarioDevice.EVENTCODE.WORKSTATE_UPDATE_EVENT:
                     run_tableupdateDevice(true);
                     break;
-                case 216:
+                case (int)pelbenix.norsarioDevice.EVENTCODE.DPI_UPDATE_EVENT:
                     run_tableupdateDevice(true);
                     break;
                 default:
@@ -1307,7 +1307,7 @@ namespace nRFreadyPairing
                 bool fileright = false;
                 if (firmwareupdateInfo.PID == pelbenixDFU.TI_USB_PID)
                 {
-                    fileright = pelbenixCMD.wanihexfile.is_hexfileValid(firmwareupdateInfo.filename, firmwareupdateInfo.hexstring, 1024, 32*1024);
+                    fileright = pelbenixCMD.wanihexfile.is_hexfileValid(firmwareupdateInfo.filename, firmwareupdateInfo.hexstring, pelbenix.pelbenixDFU.TIFLASH_PAGE_SIZE, 32*1024);
                     if(updatefromFile == false)
                     {
                         jalroRio.waniweb.webbarinit((int)(wanihexfile.flash_highAdd>>10));
@@ -1319,7 +1319,7 @@ namespace nRFreadyPairing
                 }
                 else
                 {
-                    fileright = pelbenixCMD.wanihexfile.is_hexfileValid(firmwareupdateInfo.filename, firmwareupdateInfo.hexstring, 512, 32*1024);
+                    fileright = pelbenixCMD.wanihexfile.is_hexfileValid(firmwareupdateInfo.filename, firmwareupdateInfo.hexstring, pelbenix.pelbenixDFU.FLASH_PAGE_SIZE, 32*1024);
                     if (updatefromFile == false)
                     {
                         jalroRio.waniweb.webbarinit((int)(wanihexfile.flash_highAdd >> 9));
@@ -2060,13 +2060,13 @@ namespace nRFreadyPairing
                                             if (thenewTtitle[2] == "1")
                                             {
                                                 byte[] gamemodedata = new byte[20];
-                                                Array.Copy(windowkeyboard_table, 3008, gamemodedata, 0, 20);
+                                                Array.Copy(windowkeyboard_table, jalroRio.wanidef.GAMEMODEKEY_START, gamemodedata, 0, 20);
                                                 string[] gamemodeinfo = pelbenixCMD.norsarioDevice.get_webgamemodekeyInfo(0, gamemodedata);
                                                 jalroRio.waniweb.webadd_listspecial(webKitBrowser1, 201, gamemodeinfo[1], gamemodeinfo[0]);
-                                                Array.Copy(applekeyboard_table, 3008, gamemodedata, 0, 20);
+                                                Array.Copy(applekeyboard_table, jalroRio.wanidef.GAMEMODEKEY_START, gamemodedata, 0, 20);
                                                 gamemodeinfo = pelbenixCMD.norsarioDevice.get_webgamemodekeyInfo(0, gamemodedata);
                                                 jalroRio.waniweb.webadd_listspecial(webKitBrowser1, 202, gamemodeinfo[1], gamemodeinfo[0]);
-                                                Array.Copy(androidkeyboard_table, 3008, gamemodedata, 0, 20);
+                                                Array.Copy(androidkeyboard_table, jalroRio.wanidef.GAMEMODEKEY_START, gamemodedata, 0, 20);
                                                 gamemodeinfo = pelbenixCMD.norsarioDevice.get_webgamemodekeyInfo(0, gamemodedata);
                                                 jalroRio.waniweb.webadd_listspecial(webKitBrowser1, 203, gamemodeinfo[1], gamemodeinfo[0]);
                                                 for (int i = 0; i < 22; i++)
@@ -2110,19 +2110,19 @@ namespace nRFreadyPairing
                                                 byte[] gamemodedata = new byte[20];
                                                 if (speckey_index == 200)
                                                 {
-                                                    Array.Copy(newspeckeycode, 4, windowkeyboard_table, 3008, 20);
+                                                    Array.Copy(newspeckeycode, 4, windowkeyboard_table, jalroRio.wanidef.GAMEMODEKEY_START, 20);
                                                     Array.Copy(newspeckeycode, 4, gamemodedata, 0, 20);
                                                     speckeyinfo = pelbenixCMD.norsarioDevice.get_webgamemodekeyInfo(0, gamemodedata);
                                                 }
                                                 else if (speckey_index == 201)
                                                 {
-                                                    Array.Copy(newspeckeycode, 4, applekeyboard_table, 3008, 20);
+                                                    Array.Copy(newspeckeycode, 4, applekeyboard_table, jalroRio.wanidef.GAMEMODEKEY_START, 20);
                                                     Array.Copy(newspeckeycode, 4, gamemodedata, 0, 20);
                                                     speckeyinfo = pelbenixCMD.norsarioDevice.get_webgamemodekeyInfo(0, gamemodedata);
                                                 }
                                                 else if (speckey_index == 202)
                                                 {
-                                                    Array.Copy(newspeckeycode, 4, androidkeyboard_table, 3008, 20);
+                                                    Array.Copy(newspeckeycode, 4, androidkeyboard_table, jalroRio.wanidef.GAMEMODEKEY_START, 20);
                                                     Array.Copy(newspeckeycode, 4, gamemodedata, 0, 20);
                                                     speckeyinfo = pelbenixCMD.norsarioDevice.get_webgamemodekeyInfo(0, gamemodedata);
                                                 }
@@ -2280,20 +2280,20 @@ namespace nRFreadyPairing
                                                 {
                                                     keytable = androidkeyboard_table;
                                                 }
-                                                keycode = keytable[2816 + page_index * 8 + cfg_index];
+                                                keycode = keytable[jalroRio.wanidef.WHEEL_TABLE_ADDRESS + page_index * 8 + cfg_index];
                                                 if (keycode >= 128)
                                                 {
-                                                    Array.Copy(specialkeys_table, 2816 + (keycode - 128) * 8, keydata, 0, 8);
+                                                    Array.Copy(specialkeys_table, jalroRio.wanidef.SPECWHEEL_TABLE_ADDRESS + (keycode - 128) * 8, keydata, 0, 8);
                                                 }
-                                                keycode2 = keytable[2816 + page_index * 8 + 2];
+                                                keycode2 = keytable[jalroRio.wanidef.WHEEL_TABLE_ADDRESS + page_index * 8 + 2];
                                                 if (keycode2 >= 128)
                                                 {
-                                                    Array.Copy(specialkeys_table, 2816 + (keycode2 - 128) * 8, keydata2, 0, 8);
+                                                    Array.Copy(specialkeys_table, jalroRio.wanidef.SPECWHEEL_TABLE_ADDRESS + (keycode2 - 128) * 8, keydata2, 0, 8);
                                                 }
-                                                keycode3 = keytable[2816 + page_index * 8 + 5];
+                                                keycode3 = keytable[jalroRio.wanidef.WHEEL_TABLE_ADDRESS + page_index * 8 + 5];
                                                 if (keycode3 >= 128)
                                                 {
-                                                    Array.Copy(specialkeys_table, 2816 + (keycode3 - 128) * 8, keydata3, 0, 8);
+                                                    Array.Copy(specialkeys_table, jalroRio.wanidef.SPECWHEEL_TABLE_ADDRESS + (keycode3 - 128) * 8, keydata3, 0, 8);
                                                 }
                                                 string wheelstr = keycode.ToString() + "," + jalroRio.wanisharetoall.ToHexString(keydata);
                                                 wheelstr = wheelstr + "#" + keycode2.ToString() + "," + jalroRio.wanisharetoall.ToHexString(keydata2);
@@ -2329,7 +2329,7 @@ namespace nRFreadyPairing
                                                 {
                                                     keytable = androidkeyboard_table;
                                                 }
-                                                keytable[2816 + page_index * 8 + cfg_index] = byte.Parse(thenewTtitle[7], System.Globalization.NumberStyles.HexNumber);
+                                                keytable[jalroRio.wanidef.WHEEL_TABLE_ADDRESS + page_index * 8 + cfg_index] = byte.Parse(thenewTtitle[7], System.Globalization.NumberStyles.HexNumber);
                                             }
                                             else if (thenewTtitle[2] == "4")
                                             {
@@ -2338,7 +2338,7 @@ namespace nRFreadyPairing
                                                 {
                                                     keydata[i] = byte.Parse(thenewTtitle[7].Substring(2 * i, 2), System.Globalization.NumberStyles.HexNumber);
                                                 }
-                                                Array.Copy(keydata, 0, specialkeys_table, 2816 + page_index * 8, 8);
+                                                Array.Copy(keydata, 0, specialkeys_table, jalroRio.wanidef.SPECWHEEL_TABLE_ADDRESS + page_index * 8, 8);
                                             }
                                             break;
                                         }
@@ -2968,27 +2968,27 @@ namespace nRFreadyPairing
             {
                 case "Continuous TX":
                     {
-                        rftestdata[1] = 0x1a;
+                        rftestdata[1] = (byte)pelbenix.pelbenixCMD.TESTCMD.RF_TESTSELF_CARRIED;
                         break;
                     }
                 case "Continuous TX Sweep":
                     {
-                        rftestdata[1] = 0x1d;
+                        rftestdata[1] = (byte)pelbenix.pelbenixCMD.TESTCMD.RF_TESTSELF_ALL_CARRIED;
                         break;
                     }
                 case "Continuous RX":
                     {
-                        rftestdata[1] = 0x1c;
+                        rftestdata[1] = (byte)pelbenix.pelbenixCMD.TESTCMD.RF_TESTSELF_RXCARRIED;
                         break;
                     }
                 case "Packet TX":
                     {
-                        rftestdata[1] = 0x19;
+                        rftestdata[1] = (byte)pelbenix.pelbenixCMD.TESTCMD.RF_TESTSELF_NOCARRIED;
                         break;
                     }
                 case "Packet RX":
                     {
-                        rftestdata[1] = 0x1b;
+                        rftestdata[1] = (byte)pelbenix.pelbenixCMD.TESTCMD.RF_TESTSLEF_RXMODE;
                         break;
                     }
                 default:

@@ -873,7 +873,7 @@ namespace pelbenix
                             break;
                         case DFU_STED_T.DFU_ENABLE:
                             byte[] dfu_enableData = new byte[21+2];
-                            dfu_enableData[0] = 14;
+                            dfu_enableData[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_ENABLE;
                             dfu_enableData[1] = (byte)(21 );
 
                             dfu_enableData[2] = (byte)this.dfu_rngdata[0];
@@ -909,14 +909,14 @@ namespace pelbenix
                         break;
                         case DFU_STED_T.DFU_HWNAME:
                             byte[] dfu_hwnameData = new byte[3];
-                            dfu_hwnameData[0] = (byte)15;
+                            dfu_hwnameData[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_HWNAME;
                             dfu_hwnameData[1] = (byte)0;
                             dfu_hwnameData[2] = (byte)0;
                             this.pelbenixCMD.send_device_DFU_data(dfu_hwnameData);
                             break;
                         case DFU_STED_T.DFU_SETTING_CLR:
                             byte[] dfu_settingClrData = new byte[3];
-                            dfu_settingClrData[0] = (byte)0x10;
+                            dfu_settingClrData[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_CLR;
                             dfu_settingClrData[1] = (byte)0;
                             dfu_settingClrData[2] = (byte)0;
                             this.pelbenixCMD.send_device_DFU_data(dfu_settingClrData);
@@ -943,7 +943,7 @@ namespace pelbenix
                                 }
                                 Console.WriteLine("hex_page_address:{0}",hex_page_address/1024);
                                 byte[] dfu_flashHeadDataDefault = new byte[13];
-                                dfu_flashHeadDataDefault[0] = (byte)17;
+                                dfu_flashHeadDataDefault[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_HEAD;
                                 dfu_flashHeadDataDefault[1] = (byte)9;
                                 dfu_flashHeadDataDefault[2] = 0;
                                 dfu_flashHeadDataDefault[3] = (byte)(hex_page_address & 0xff);
@@ -977,7 +977,7 @@ namespace pelbenix
                         case DFU_STED_T.DFU_FLASH_WRITE:
 
                             byte[] dfu_flashDataDefault = new byte[32];
-                            dfu_flashDataDefault[0] = (byte)18;
+                            dfu_flashDataDefault[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_WRITE;
                             dfu_flashDataDefault[1] = (byte)30;
 
                             if ((1024 - dfu_data_index) < dfu_flashDataDefault[1])
@@ -991,7 +991,7 @@ namespace pelbenix
                             break;
                         case DFU_STED_T.DFU_RESET:
                             byte[] dfu_resetDataDefault = new byte[12];
-                            dfu_resetDataDefault[0] = (byte)26;
+                            dfu_resetDataDefault[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_RESET;
                             dfu_resetDataDefault[1] = (byte)(10);
                             dfu_resetDataDefault[2] = (byte)(this.pelbenixCMD.wanihexfile.hexfileInfo.productType & 0xff);
                             dfu_resetDataDefault[3] = (byte)((this.pelbenixCMD.wanihexfile.hexfileInfo.productType >> 8) & 0xff);
@@ -1019,7 +1019,7 @@ namespace pelbenix
                             break;
                         case MPMODE_STED_T.ENABLE:
                             byte[] dfu_enableData = new byte[21 + 2];
-                            dfu_enableData[0] = 14;
+                            dfu_enableData[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_ENABLE;
                             dfu_enableData[1] = (byte)(21);
 
                             dfu_enableData[2] = (byte)this.dfu_rngdata[0];
@@ -1054,34 +1054,34 @@ namespace pelbenix
                             this.pelbenixCMD.send_device_DFU_data(dfu_enableData);
                             break;
                         case MPMODE_STED_T.MD5_NEWFROMUSB:
-                            byte[] mp_md5UsbData = new byte[2 + 5] { 20, 5, dfuDevice_address[0], dfuDevice_address[1], dfuDevice_address[2], dfuDevice_address[3], dfuDevice_address[4] };
+                            byte[] mp_md5UsbData = new byte[2 + 5] { (byte)pelbenixCMD.PELBENIXCMD.AG_MP_NEW_MD5_USB, 5, dfuDevice_address[0], dfuDevice_address[1], dfuDevice_address[2], dfuDevice_address[3], dfuDevice_address[4] };
                             this.pelbenixCMD.send_device_DFU_data(mp_md5UsbData);
                             break;
                         case MPMODE_STED_T.MD5_READFROMDEVICE:
-                            byte[] mp_md5ReadData = new byte[3] { 21, 0, 0 };
+                            byte[] mp_md5ReadData = new byte[3] { (byte)pelbenixCMD.PELBENIXCMD.AG_MP_MD5_READ, 0, 0 };
                             this.pelbenixCMD.send_device_DFU_data(mp_md5ReadData);
                             break;
                         case MPMODE_STED_T.SN_READ:
-                            byte[] mp_snReadData = new byte[3] { 22, 0, 0 };
+                            byte[] mp_snReadData = new byte[3] { (byte)pelbenixCMD.PELBENIXCMD.AG_MP_HW_READ, 0, 0 };
                             this.pelbenixCMD.send_device_DFU_data(mp_snReadData);
                             break;
 
                         case MPMODE_STED_T.DATA1_SAVE:
                             byte[] mp_data1Data = new byte[24 + 2];
-                            mp_data1Data[0] = 23;
+                            mp_data1Data[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_MP_MD5_SAVE;
                             mp_data1Data[1] = 24;
                             Array.Copy(this.mp_hwdata, 0, mp_data1Data, 2, 24);
                             this.pelbenixCMD.send_device_DFU_data(mp_data1Data);
                             break;
                         case MPMODE_STED_T.DATA2_SAVE:
                             byte[] mp_data2Data = new byte[28 + 2];
-                            mp_data2Data[0] = 24;
+                            mp_data2Data[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_MP_HW_SAVE;
                             mp_data2Data[1] = 28;
                             Array.Copy(this.mp_hwdata, 24, mp_data2Data, 2, 28);
                             this.pelbenixCMD.send_device_DFU_data(mp_data2Data);
                             break;
                         case MPMODE_STED_T.END:
-                            byte[] mp_endData = new byte[3] { 25, 0, 0 };
+                            byte[] mp_endData = new byte[3] { (byte)pelbenixCMD.PELBENIXCMD.AG_MP_END, 0, 0 };
                             this.pelbenixCMD.send_device_DFU_data(mp_endData);
                             break;
                     }
@@ -1213,9 +1213,9 @@ namespace pelbenix
                         break;
                 }
             }
-            else if (cmd == 0)
+            else if (cmd == (byte)WANIDEVICECMD.CUSTOMER_ERROR_CMD)
             {
-                if (usbData[5] == 0xFE)
+                if (usbData[5] == (byte)WANIDEVICECMD.CUSTOMER_CMD_TIME_OUT)
                 {
                     this.cmd_event(EVENTCODE.CMD_TIME_OUT);
                 }
@@ -1241,10 +1241,10 @@ namespace pelbenix
             {
                 switch (ackData[0])
                 {
-                    case 6:
+                    case (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_START:
                             dfu_step = DFU_STED_T.DFU_ENABLE;
                             break;
-                    case 19:
+                    case (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_ACK:
                         switch (ackData[2])
                         {
                             case (byte)AG_DEVICE_DFU_CMD.AGLL_BOOT_ENABLE:
@@ -1350,7 +1350,7 @@ namespace pelbenix
                         }
 
                         break;
-                    case 7:
+                    case (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_STOP:
                         this.cmd_event(EVENTCODE.DFU_UPDATE_STOP);
                         break;
                     default:
@@ -1378,10 +1378,10 @@ namespace pelbenix
 
             switch (ackData[0])
             {
-                case 6:
+                case (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_START:
                     this.mp_step = MPMODE_STED_T.ENABLE;
                     break;
-                case 19:
+                case (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_ACK:
                     this.cmd_event(EVENTCODE.MP_MODE_UPDATE);
                     switch (ackData[2])
                     {
@@ -1527,7 +1527,7 @@ namespace pelbenix
                 tx_bagIndex = 0;
             }
             byte[] sendBuffer = new byte[sendBagSize + 5];
-            sendBuffer[0] = 0xF2;
+            sendBuffer[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_USB_RF_DATA;
             sendBuffer[1] = (byte)(sendBagSize + 5);
             sendBuffer[WANIDEVIE_CMD_TYPE] = (byte)(sendBagFlag | tx_deviceCmd);
             sendBuffer[WANIDEVIE_BAG_INDEX] = tx_bagIndex;
@@ -1556,7 +1556,7 @@ namespace pelbenix
                 sendBagFlag = 0x80;
             }
             byte[] sendBuffer = new byte[sendBagSize + 5];
-            sendBuffer[0] = 0xF2;
+            sendBuffer[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_USB_RF_DATA;
             sendBuffer[1] = (byte)(sendBagSize + 5);
             sendBuffer[WANIDEVIE_CMD_TYPE] = (byte)(sendBagFlag | tx_deviceCmd);
             sendBuffer[WANIDEVIE_BAG_INDEX] = tx_bagIndex;
@@ -2089,7 +2089,7 @@ namespace pelbenix
             {
                 index = wheelType - 128;
                 keystr[0] += tabledata.get_languageText("Customer",this.pelbenixCMD.firmwareLanguage) + index.ToString();
-                Array.Copy(this.specialkeys_table, 2816 + index * 8, wheelbyte, 0, 8);
+                Array.Copy(this.specialkeys_table, wanidef.SPECWHEEL_TABLE_ADDRESS + index * 8, wheelbyte, 0, 8);
                 keystr[1] = get_wheel_speckey(wheelbyte);
             }
             return keystr;
@@ -2097,7 +2097,7 @@ namespace pelbenix
         public string get_specwheelinfo(int index)
         {
             byte[] str = new byte[8];
-            Array.Copy(this.specialkeys_table, 2816 + index * 8, str, 0, 8);
+            Array.Copy(this.specialkeys_table, wanidef.SPECWHEEL_TABLE_ADDRESS + index * 8, str, 0, 8);
             return wanisharetoall.ToHexString(str);
         }
 

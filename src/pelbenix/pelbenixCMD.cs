@@ -170,82 +170,82 @@ namespace pelbenix
 
             switch (usbDataRevceiveBuffer[0]) //CMD
             {
-                case 0xe0:
+                case (byte)PELBENIXCMD.AG_USB_DONGLE_VERSIONALL:
                     {
                         get_hostID();
                         break;
                     }
-                case 0xe1:
+                case (byte)PELBENIXCMD.AG_USB_DONGLE_NAME:
                     {
                         get_hostName();
                         break;
                     }
-                case 0xe3:
+                case (byte)PELBENIXCMD.AG_USB_DONGLE_SPECID:
                     {
                         get_hostSpecID();
                         break;
                     }
-                case 0xe2:
+                case (byte)PELBENIXCMD.AG_USB_DONGLE_NAME_NEW:
                     {
                         set_hostName();
                         break;
                     }
-                case 0x05:
+                case (byte)PELBENIXCMD.AG_USB_DONGLE_DFU_START:
                     {
 
                         start_usb_DFU();
                         break;
                     }
 
-                case 0x09:
+                case (byte)PELBENIXCMD.AG_USB_TESTMODE_START:
                     {
 
                         startTestmode();
                         break;
                     }
-                case 0x0a:
+                case (byte)PELBENIXCMD.AG_USB_TESTMODE_STOP:
                     {
 
                         stopTestmode();
                         break;
                     }
-                case 0x0c:
+                case (byte)PELBENIXCMD.AG_USB_DONGLE_PAIR_START:
                     {
 
                         startPairmode();
                         break;
                     }
-                case 0x1b:
+                case (byte)PELBENIXCMD.AG_USB_DONGLE_PAIR_DEVICEREQUEST:
                     {
                         getDevicePairRequest(usbDataRevceiveBuffer);
                         break;
                     }
-                case 0x1d:
+                case (byte)PELBENIXCMD.AG_USB_DONGLE_PAIR_SUCCESS:
                     {
                         getDevicePairDone(usbDataRevceiveBuffer);
                         break;
                     }
-                case 0x0d:
+                case (byte)PELBENIXCMD.AG_USB_DONGLE_PAIR_STOP:
                     {
 
                         stopPairmode();
                         break;
                     }
-                case 0xf2:
+                case (byte)PELBENIXCMD.AG_USB_RF_DATA:
                     {
                         norsarioDevice.on_usbDataReceive(usbDataRevceiveBuffer);
                         break;
 
                     }
-                case 0x06:
-                case 0x07:
-                case 0x13:
+                case (byte)PELBENIXCMD.AG_USB_DEVICE_DFU_START:
+                case (byte)PELBENIXCMD.AG_USB_DEVICE_DFU_STOP:
+                case (byte)PELBENIXCMD.AG_USB_DEVICE_DFU_ACK:
                     {
                         norsarioDevice.on_device_DFU(usbData);
                         break;
 
                     }
-                case 0xe4: {
+                case (byte)PELBENIXCMD.AG_SYSINFO_WORKING_STATE: {
                         get_workingDevice_info();
                         break;
                     }

@@ -599,11 +599,11 @@ namespace pelbenix
             bool result = false;
             if (usbInfo.version.PID == TI_USB_PID)
             {
-                result = wanihexfile.load_hexfile(hexfilename, hexdata, usb_rng, 0x400, 32 * 1024);
+                result = wanihexfile.load_hexfile(hexfilename, hexdata, usb_rng, TIFLASH_PAGE_SIZE, 32 * 1024);
             }
                 
             else
-                result = wanihexfile.load_hexfile(hexfilename, hexdata, usb_rng, 0x200, 32 * 1024);
+                result = wanihexfile.load_hexfile(hexfilename, hexdata, usb_rng, FLASH_PAGE_SIZE, 32 * 1024);
             return result;
         }
 
