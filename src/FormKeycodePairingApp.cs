@@ -20,8 +20,7 @@ namespace nRFreadyPairing
     {
         private string get_languageText(string type)
         {
-            string returnvalue = type;
-            return returnvalue;
+            return type;
         }
 
         pelbenix.norsarioHexfile wanihexfile = new pelbenix.norsarioHexfile();
@@ -650,7 +649,7 @@ namespace nRFreadyPairing
                     dfuTimer_stop();
                     if (start_dfu_flag == true)
                     {
-                        startFirmwareUpdate_delegate((int)1, firmwareupdateInfo.filename);
+                        startFirmwareUpdate_delegate(1, firmwareupdateInfo.filename);
                     }
                     else
                     {
@@ -680,7 +679,7 @@ namespace nRFreadyPairing
                 case (int)pelbenix.pelbenixDFU.EVENTCODE.DFU_STED_START_EVENT:
                     if (updatefromFile == false)
                     {
-                        jalroRio.waniweb.web_findbar_setPer(webKitBrowser1, (int)0);
+                        jalroRio.waniweb.web_findbar_setPer(webKitBrowser1, 0);
                     }
                     else
                     {
@@ -1107,7 +1106,7 @@ namespace nRFreadyPairing
         private bool check_updatefilesname(uint PID, string filefullname, string hexdata)
         {
             bool returnvalue = false;
-            uint pid = PID & (uint)0xfffffff0;
+            uint pid = PID & 0xfffffff0;
             string filename = filefullname.Substring(filefullname.LastIndexOf('\\') + 1);
             filename = filename.Substring(filename.LastIndexOf('/') + 1);
             if(filename.Length<32)
@@ -1432,9 +1431,8 @@ namespace nRFreadyPairing
 
         private string get_USBpairmode()
         {
-            string returnvalue = "0";
 
-            return returnvalue;
+            return "0";
         }
         
         private void start_usbupdateFW(string url,string size,string formlabeltext,string newFWvesion,string ledtable)
@@ -2614,7 +2612,7 @@ namespace nRFreadyPairing
                                 keyboard_speckeys[index + 2] |= newvalue;                                              
                                 break;
                             }
-                            keyboard_speckeys[index + 3] = (byte)(newvalue );
+                            keyboard_speckeys[index + 3] = newvalue;
                             break;
                         }
                     }                    
@@ -2830,7 +2828,7 @@ namespace nRFreadyPairing
                     firmwareupdateInfo.PID = pelbenixDFU.usbInfo.version.PID;
                     firmwareupdateInfo.FWversion = pelbenixDFU.usbInfo.version.FWVersion;
                 }
-                uint usbpid =((uint)( firmwareupdateInfo.PID>>4));
+                uint usbpid =firmwareupdateInfo.PID>>4;
                 this.textBoxpid.Text= usbpid.ToString();
                 firmwareupdateInfo.ledtable = "";
                 this.labelUpdatefinish.Text = "Updating...";
@@ -2860,7 +2858,7 @@ namespace nRFreadyPairing
                 }
                 this.updatefromFile = true;
                 firmwareupdateInfo.updatetype = 2;
-                firmwareupdateInfo.PID =(UInt32)(UInt32.Parse(this.textBoxpid.Text)<<4);
+                firmwareupdateInfo.PID =UInt32.Parse(this.textBoxpid.Text)<<4;
                 firmwareupdateInfo.FWversion = 0;
                 firmwareupdateInfo.ledtable = "1;1;31;1;500;50;100;0;0";
                 if (this.buttonUpdate.Text == "Re-start" || this.buttonUpdate.Text == "Start")

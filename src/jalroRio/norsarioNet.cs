@@ -176,7 +176,7 @@ namespace jalroRio
             {
                 throw (new Exception("未指定保存文件的路径"));
             }
-            string strFileName = imgUrl.ToString().Substring(imgUrl.ToString().LastIndexOf("/") + 1);
+            string strFileName = imgUrl.Substring(imgUrl.LastIndexOf("/") + 1);
             int result = 0;
             string defaultPicExtension = ".jpg";
             //常见图片格式
@@ -188,7 +188,7 @@ namespace jalroRio
                 ".gif",
                 ".bmp"   
             };
-            string tmpstrPicExtension = imgUrl.ToString().Substring(imgUrl.ToString().LastIndexOf("."));
+            string tmpstrPicExtension = imgUrl.Substring(imgUrl.LastIndexOf("."));
             foreach (string item in strArrayPicExtension)
             {
                 if (tmpstrPicExtension.ToLower().Equals(item))
@@ -349,8 +349,7 @@ namespace jalroRio
             myRequestState.webpageDecoder = Encoding.GetEncoding("GB2312").GetDecoder();
             myRequestState.dowmloadType = type;
             // Start the asynchronous request.
-            IAsyncResult result =
-              (IAsyncResult)request.BeginGetResponse(new AsyncCallback(webpageResponseCallback), myRequestState);
+            request.BeginGetResponse(new AsyncCallback(webpageResponseCallback), myRequestState);
         }
 
 
@@ -457,8 +456,7 @@ namespace jalroRio
             myRequestState.dowmloadType = type;
             myRequestState.FileStream = new System.IO.FileStream(myRequestState.SavePath, FileMode.Create);
             // Start the asynchronous request.
-            IAsyncResult result =
-              (IAsyncResult)request.BeginGetResponse(new AsyncCallback(ResponseCallback), myRequestState);
+            request.BeginGetResponse(new AsyncCallback(ResponseCallback), myRequestState);
         }
 
 

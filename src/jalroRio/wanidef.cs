@@ -84,7 +84,7 @@ namespace jalroRio
             FileStream fs = new FileStream(filename, FileMode.OpenOrCreate, FileAccess.ReadWrite);
             StreamWriter sw = new StreamWriter(fs);
             sw.BaseStream.Seek(0, SeekOrigin.End);             // 设置当前的字方位置
-            sw.WriteLine("%" + md5.ToString());             // 向流写入字符串
+            sw.WriteLine("%" + md5);             // 向流写入字符串
             sw.Flush();
             sw.Close();
             fs.Close();
@@ -155,8 +155,7 @@ namespace jalroRio
             filedata[9] = (byte)((deviceinfo.version.FWVersion >> 8) & 0xff);
             sw.Write(filedata, 0, filedata.Length);
          
-            byte[] dpiarry = dpi;
-            sw.Write(dpiarry, 0, dpiarry.Length);
+            sw.Write(dpi, 0, dpi.Length);
             sw.Write(wintable, 0, wintable.Length);
             sw.Write(appletable, 0, appletable.Length);
             sw.Write(androidtable, 0, androidtable.Length);

@@ -255,8 +255,8 @@ namespace pelbenix
             {
                 this.start = 0x01;
                 this.host_index = data[1];
-                this.ag_mode = (ushort)((ushort)(data[3] << 8) | (ushort)data[2]);
-                this.radio_power = (ushort)((ushort)(data[5] << 8) | (ushort)data[4]);
+                this.ag_mode = (ushort)((data[3] << 8) | data[2]);
+                this.radio_power = (ushort)((data[5] << 8) | data[4]);
                 this.last_host_index = data[6];
                 Array.Copy(data, 7, this.fnoskeymousepage, 0, 32);
                 this.end = 0x01;
@@ -874,13 +874,13 @@ namespace pelbenix
                         case DFU_STED_T.DFU_ENABLE:
                             byte[] dfu_enableData = new byte[21+2];
                             dfu_enableData[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_ENABLE;
-                            dfu_enableData[1] = (byte)(21 );
+                            dfu_enableData[1] = 21;
 
-                            dfu_enableData[2] = (byte)this.dfu_rngdata[0];
-                            dfu_enableData[3] = (byte)this.dfu_rngdata[1];
-                            dfu_enableData[4] = (byte)this.dfu_rngdata[2];
-                            dfu_enableData[5] = (byte)this.dfu_rngdata[3];
-                            dfu_enableData[6] = (byte)this.dfu_rngdata[4];
+                            dfu_enableData[2] = this.dfu_rngdata[0];
+                            dfu_enableData[3] = this.dfu_rngdata[1];
+                            dfu_enableData[4] = this.dfu_rngdata[2];
+                            dfu_enableData[5] = this.dfu_rngdata[3];
+                            dfu_enableData[6] = this.dfu_rngdata[4];
                
                             dfu_enableData[7] = 0x01;
                             dfu_enableData[8] = 0x02;
@@ -910,15 +910,15 @@ namespace pelbenix
                         case DFU_STED_T.DFU_HWNAME:
                             byte[] dfu_hwnameData = new byte[3];
                             dfu_hwnameData[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_HWNAME;
-                            dfu_hwnameData[1] = (byte)0;
-                            dfu_hwnameData[2] = (byte)0;
+                            dfu_hwnameData[1] = 0;
+                            dfu_hwnameData[2] = 0;
                             this.pelbenixCMD.send_device_DFU_data(dfu_hwnameData);
                             break;
                         case DFU_STED_T.DFU_SETTING_CLR:
                             byte[] dfu_settingClrData = new byte[3];
                             dfu_settingClrData[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_CLR;
-                            dfu_settingClrData[1] = (byte)0;
-                            dfu_settingClrData[2] = (byte)0;
+                            dfu_settingClrData[1] = 0;
+                            dfu_settingClrData[2] = 0;
                             this.pelbenixCMD.send_device_DFU_data(dfu_settingClrData);
                             this.dfu_setting_flag = false;
                             break;
@@ -944,7 +944,7 @@ namespace pelbenix
                                 Console.WriteLine("hex_page_address:{0}",hex_page_address/1024);
                                 byte[] dfu_flashHeadDataDefault = new byte[13];
                                 dfu_flashHeadDataDefault[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_HEAD;
-                                dfu_flashHeadDataDefault[1] = (byte)9;
+                                dfu_flashHeadDataDefault[1] = 9;
                                 dfu_flashHeadDataDefault[2] = 0;
                                 dfu_flashHeadDataDefault[3] = (byte)(hex_page_address & 0xff);
                                 dfu_flashHeadDataDefault[4] = (byte)((hex_page_address >> 8) & 0xff);
@@ -978,7 +978,7 @@ namespace pelbenix
 
                             byte[] dfu_flashDataDefault = new byte[32];
                             dfu_flashDataDefault[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_WRITE;
-                            dfu_flashDataDefault[1] = (byte)30;
+                            dfu_flashDataDefault[1] = 30;
 
                             if ((1024 - dfu_data_index) < dfu_flashDataDefault[1])
                             {
@@ -992,7 +992,7 @@ namespace pelbenix
                         case DFU_STED_T.DFU_RESET:
                             byte[] dfu_resetDataDefault = new byte[12];
                             dfu_resetDataDefault[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_RESET;
-                            dfu_resetDataDefault[1] = (byte)(10);
+                            dfu_resetDataDefault[1] = 10;
                             dfu_resetDataDefault[2] = (byte)(this.pelbenixCMD.wanihexfile.hexfileInfo.productType & 0xff);
                             dfu_resetDataDefault[3] = (byte)((this.pelbenixCMD.wanihexfile.hexfileInfo.productType >> 8) & 0xff);
                             dfu_resetDataDefault[4] = (byte)(this.pelbenixCMD.wanihexfile.hexfileInfo.PID & 0xff);
@@ -1020,13 +1020,13 @@ namespace pelbenix
                         case MPMODE_STED_T.ENABLE:
                             byte[] dfu_enableData = new byte[21 + 2];
                             dfu_enableData[0] = (byte)pelbenixCMD.PELBENIXCMD.AG_USB_DEVICE_DFU_ENABLE;
-                            dfu_enableData[1] = (byte)(21);
+                            dfu_enableData[1] = 21;
 
-                            dfu_enableData[2] = (byte)this.dfu_rngdata[0];
-                            dfu_enableData[3] = (byte)this.dfu_rngdata[1];
-                            dfu_enableData[4] = (byte)this.dfu_rngdata[2];
-                            dfu_enableData[5] = (byte)this.dfu_rngdata[3];
-                            dfu_enableData[6] = (byte)this.dfu_rngdata[4];
+                            dfu_enableData[2] = this.dfu_rngdata[0];
+                            dfu_enableData[3] = this.dfu_rngdata[1];
+                            dfu_enableData[4] = this.dfu_rngdata[2];
+                            dfu_enableData[5] = this.dfu_rngdata[3];
+                            dfu_enableData[6] = this.dfu_rngdata[4];
 
                             dfu_enableData[7] = 0x01;
                             dfu_enableData[8] = 0x02;
@@ -1107,7 +1107,7 @@ namespace pelbenix
                     if ((usbData[WANIDEVIE_BAG_INDEX] == 0) || (usbData[WANIDEVIE_BAG_INDEX] == 0xff))
                         rx_length = 0;
                     if (usbData[WANIDEVIE_BAG_SIZE] > 0)
-                        Array.Copy(usbData, WANIDEVIE_BAG_DATA, rx_buffer, rx_length,(int)usbData[WANIDEVIE_BAG_SIZE] );
+                        Array.Copy(usbData, WANIDEVIE_BAG_DATA, rx_buffer, rx_length,usbData[WANIDEVIE_BAG_SIZE] );
                     if ((usbData[WANIDEVIE_CMD_TYPE] & 0x80) == 0x80)
                     {
                         rx_bagIndex = 0;
@@ -1165,7 +1165,7 @@ namespace pelbenix
                     case (byte)WANIDEVICECMD.CUSTOMER_DEVICE_FIND_ACK:
                         Array.Copy(usbData, 5, deviceInfo.Address, 0, 5);
                         deviceInfo.version.productType = (ushort)(usbData[10] | (usbData[11] << 8));
-                        deviceInfo.version.PID = (uint)((uint)usbData[12] | (uint)(usbData[13] << 8) | (uint)(usbData[14] << 16) | (uint)(usbData[15] << 24));
+                        deviceInfo.version.PID = (uint)(usbData[12] | (usbData[13] << 8) | (usbData[14] << 16) | (usbData[15] << 24));
                         deviceInfo.version.HWVersion = (ushort)(usbData[16] | (usbData[17] << 8));
                         deviceInfo.version.FWVersion = (ushort)(usbData[18] | (usbData[19] << 8));
                         deviceInfo.version.pid = deviceInfo.version.PID >> 4;
@@ -1265,7 +1265,7 @@ namespace pelbenix
                                             int index = 6 + 3 + 3 + 3;
 
                                             deviceInfo.version.productType = (ushort)(ackData[index + 0] | (ackData[index + 1] << 8));
-                                            deviceInfo.version.PID = (uint)((uint)ackData[index + 2] | (uint)(ackData[index + 3] << 8) | (uint)(ackData[index + 4] << 16) | (uint)(ackData[index + 5] << 24));
+                                            deviceInfo.version.PID = (uint)(ackData[index + 2] | (ackData[index + 3] << 8) | (ackData[index + 4] << 16) | (ackData[index + 5] << 24));
                                             deviceInfo.version.HWVersion = (ushort)(ackData[index + 6] | (ackData[index + 7] << 8));
                                             deviceInfo.version.FWVersion = (ushort)(ackData[index + 8] | (ackData[index + 9] << 8));
                                             deviceInfo.version.pid = deviceInfo.version.PID >> 4;
@@ -1401,7 +1401,7 @@ namespace pelbenix
                                         int index = 6 + 3 + 3 + 3;
 
                                         deviceInfo.version.productType = (ushort)(ackData[index + 0] | (ackData[index + 1] << 8));
-                                        deviceInfo.version.PID = (uint)((uint)ackData[index + 2] | (uint)(ackData[index + 3] << 8) | (uint)(ackData[index + 4] << 16) | (uint)(ackData[index + 5] << 24));
+                                        deviceInfo.version.PID = (uint)(ackData[index + 2] | (ackData[index + 3] << 8) | (ackData[index + 4] << 16) | (ackData[index + 5] << 24));
                                         deviceInfo.version.HWVersion = (ushort)(ackData[index + 6] | (ackData[index + 7] << 8));
                                         deviceInfo.version.FWVersion = (ushort)(ackData[index + 8] | (ackData[index + 9] << 8));
                                         deviceInfo.version.pid = deviceInfo.version.PID >> 4;
@@ -1531,7 +1531,7 @@ namespace pelbenix
             sendBuffer[1] = (byte)(sendBagSize + 5);
             sendBuffer[WANIDEVIE_CMD_TYPE] = (byte)(sendBagFlag | tx_deviceCmd);
             sendBuffer[WANIDEVIE_BAG_INDEX] = tx_bagIndex;
-            sendBuffer[WANIDEVIE_BAG_SIZE] = (byte)(sendBagSize);
+            sendBuffer[WANIDEVIE_BAG_SIZE] = sendBagSize;
             Array.Copy(this.tx_buffer, tx_dataIndex, sendBuffer, WANIDEVIE_BAG_DATA, sendBagSize);
             Console.WriteLine("norsarioDevice_send {0},{1}",sendBuffer[WANIDEVIE_CMD_TYPE],sendBuffer[WANIDEVIE_BAG_INDEX]);
             if (this.pelbenixCMD.usb_send(sendBuffer))
@@ -1560,7 +1560,7 @@ namespace pelbenix
             sendBuffer[1] = (byte)(sendBagSize + 5);
             sendBuffer[WANIDEVIE_CMD_TYPE] = (byte)(sendBagFlag | tx_deviceCmd);
             sendBuffer[WANIDEVIE_BAG_INDEX] = tx_bagIndex;
-            sendBuffer[WANIDEVIE_BAG_SIZE] = (byte)(sendBagSize);
+            sendBuffer[WANIDEVIE_BAG_SIZE] = sendBagSize;
             Array.Copy(this.tx_buffer, tx_dataIndex, sendBuffer, WANIDEVIE_BAG_DATA, sendBagSize);
             Console.WriteLine("norsarioDevice_send {0},{1}", sendBuffer[WANIDEVIE_CMD_TYPE], sendBuffer[WANIDEVIE_BAG_INDEX]);
             if (this.pelbenixCMD.usb_send(sendBuffer))
@@ -2005,17 +2005,17 @@ namespace pelbenix
         public string[] get_keyinfo(int os, byte[] keydata)
         {
             string[] keystr = new string[] { "", "", "", "", "", "" };
-		    uint keyinf16 = (uint)((byte)keydata[0] | ((byte)keydata[1]<<8));
+		    uint keyinf16 = (uint)(keydata[0] | (keydata[1]<<8));
 
-            keystr[0] = this.get_keyStr(os, (int)(keyinf16 & 0x1f), (ushort)((byte)keydata[2] | ((byte)keydata[3] << 8)));
-            keystr[1] = this.get_keyStr(os, (int)((keyinf16>>5) & 0x1f), (ushort)((byte)keydata[4] | ((byte)keydata[5] << 8)));
-            keystr[2] = this.get_keyStr(os, (int)((keyinf16 >> 10) & 0x1f), (ushort)((byte)keydata[6] | ((byte)keydata[7] << 8)));
+            keystr[0] = this.get_keyStr(os, (int)(keyinf16 & 0x1f), (ushort)(keydata[2] | (keydata[3] << 8)));
+            keystr[1] = this.get_keyStr(os, (int)((keyinf16>>5) & 0x1f), (ushort)(keydata[4] | (keydata[5] << 8)));
+            keystr[2] = this.get_keyStr(os, (int)((keyinf16 >> 10) & 0x1f), (ushort)(keydata[6] | (keydata[7] << 8)));
 
 
-            keyinf16 = (uint)((byte)keydata[8] | ((byte)keydata[9] << 8));
-            keystr[3] = this.get_keyStr(os, (int)(keyinf16 & 0x1f), (ushort)((byte)keydata[10] | ((byte)keydata[11] << 8)));
-            keystr[4] = this.get_keyStr(os, (int)((keyinf16 >> 5) & 0x1f), (ushort)((byte)keydata[12] | ((byte)keydata[13] << 8)));
-            keystr[5] = this.get_keyStr(os, (int)((keyinf16 >> 10) & 0x1f), (ushort)((byte)keydata[14] | ((byte)keydata[15] << 8)));
+            keyinf16 = (uint)(keydata[8] | (keydata[9] << 8));
+            keystr[3] = this.get_keyStr(os, (int)(keyinf16 & 0x1f), (ushort)(keydata[10] | (keydata[11] << 8)));
+            keystr[4] = this.get_keyStr(os, (int)((keyinf16 >> 5) & 0x1f), (ushort)(keydata[12] | (keydata[13] << 8)));
+            keystr[5] = this.get_keyStr(os, (int)((keyinf16 >> 10) & 0x1f), (ushort)(keydata[14] | (keydata[15] << 8)));
             return keystr;
         }
 
@@ -2036,7 +2036,7 @@ namespace pelbenix
                     str = tabledata.get_languageText("Wheel", this.pelbenixCMD.firmwareLanguage);
                     break;
                 case 2:
-                    str = get_multiStr((UInt16)((UInt16)specdata[2] | ((UInt16)specdata[3] << 8))) + " , " + get_multiStr((UInt16)((UInt16)specdata[5] | ((UInt16)specdata[6] << 8)));
+                    str = get_multiStr((UInt16)(specdata[2] | (specdata[3] << 8))) + " , " + get_multiStr((UInt16)(specdata[5] | (specdata[6] << 8)));
                     break;
                 case 3:
                     str = tabledata.get_languageText("Mouse PAN", this.pelbenixCMD.firmwareLanguage);

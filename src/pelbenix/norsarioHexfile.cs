@@ -205,7 +205,6 @@ namespace pelbenix
                             {
                                 return ERR_FMT;
                             }
-                            string filename1 = rename;
 		                    byte[] buff = new byte[lengthofDatapiece];
                             int ii = 0;
                             while (i1 < lengthofDatapiece)
@@ -218,7 +217,7 @@ namespace pelbenix
                                 }
 
                                 aes AA = new aes();
-                                byte[] key = wanisharetoall.get_md5byte(filename1, "KEY_SALT_PLACEHOLDER");
+                                byte[] key = wanisharetoall.get_md5byte(rename, "KEY_SALT_PLACEHOLDER");
                                 t = AA.AES_Decrypt(t, key);
 
                                 for (int i = 0; i < 16; i++)

@@ -323,7 +323,6 @@ namespace pelbenix
         public bool set_gameSpeed_Request(byte timer_ms)
         {
             byte[] cmdData = new byte[3] { (byte)(PELBENIXCMD.AG_USB_DONGLE_GAMESPEED), 0x01, timer_ms };
-            byte[] responseData = new byte[33];
             return usb_send(cmdData);
         }
         void set_gameSpeed()
@@ -427,9 +426,8 @@ namespace pelbenix
                 body[i + 11] = usb_rng[i];
             }
             byte[] tkey = new byte[16] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
-            byte[] encodeBody = new byte[16];
             aes a = new aes();
-            encodeBody = a.AES_Decrypt(body, tkey);
+            byte[] encodeBody = a.AES_Decrypt(body, tkey);
 
 
 
@@ -486,9 +484,8 @@ namespace pelbenix
                 body[i + 11] = usb_rng[i];
             }
             byte[] tkey = new byte[16] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
-            byte[] encodeBody = new byte[16];
             aes a = new aes();
-            encodeBody = a.AES_Decrypt(body, tkey);
+            byte[] encodeBody = a.AES_Decrypt(body, tkey);
 
 
 
@@ -536,9 +533,8 @@ namespace pelbenix
                 body[i + 11] = usb_rng[i];
             }
             byte[] tkey = new byte[16] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
-            byte[] encodeBody = new byte[16];
             aes a = new aes();
-            encodeBody = a.AES_Decrypt(body, tkey);
+            byte[] encodeBody = a.AES_Decrypt(body, tkey);
             
 
 
@@ -645,9 +641,9 @@ namespace pelbenix
 
         public bool start_device_DFU_Request(bool flag,byte[] usbID)
         {
-            byte[] cmdData = new byte[10] { (byte)(PELBENIXCMD.AG_USB_DEVICE_DFU_START), 0x01, 0x02, 0x06, 0x01, (byte)usbID[0],(byte)usbID[1],(byte)usbID[2],(byte)usbID[3],(byte)usbID[4]};
+            byte[] cmdData = new byte[10] { (byte)(PELBENIXCMD.AG_USB_DEVICE_DFU_START), 0x01, 0x02, 0x06, 0x01, usbID[0],usbID[1],usbID[2],usbID[3],usbID[4]};
             if (usbID[0] == 0x28)
-                cmdData = new byte[10] { (byte)(PELBENIXCMD.AG_USB_DEVICE_DFU_START), 0x01, 0x02, 0x06,0x00, (byte)usbID[0], (byte)usbID[1], (byte)usbID[2], (byte)usbID[3], (byte)usbID[4] };
+                cmdData = new byte[10] { (byte)(PELBENIXCMD.AG_USB_DEVICE_DFU_START), 0x01, 0x02, 0x06,0x00, usbID[0], usbID[1], usbID[2], usbID[3], usbID[4] };
             if(flag == false)
             {
                 cmdData[4] = 0x00;
