@@ -124,33 +124,33 @@ namespace jalroRio
 
         public void loading_productallinfo(int language, uint PID, string note)
         {
-            uint num = PID & 0xfffffff0;
+            uint newpid = PID & 0xfffffff0;
             this.labelNote.Text = note;
 
-            string filepath = wanisharetoall.get_Workingpath() + @"\product\P" + num.ToString().PadLeft(8, '0');
-            string url = wanisharetoall.get_Webdataroot() + @"P" + num.ToString().PadLeft(8, '0') + "/index.html";
+            string filepath = wanisharetoall.get_Workingpath() + @"\product\P" + newpid.ToString().PadLeft(8, '0');
+            string url = wanisharetoall.get_Webdataroot() + @"P" + newpid.ToString().PadLeft(8, '0') + "/index.html";
 
             this.start_downloadwebpagefiles(language, note, url, filepath);
         }
 
         public void loading_productinfo(int language, uint PID, string note, string filename)
         {
-            uint num = PID & 0xfffffff0;
+            uint newpid = PID & 0xfffffff0;
             this.labelNote.Text = note;
 
-            string filepath = wanisharetoall.get_Workingpath() + @"\product\P" + num.ToString().PadLeft(8, '0');
-            string url = wanisharetoall.get_Webdataroot() + @"P" + num.ToString().PadLeft(8, '0') + "/index.html";
+            string filepath = wanisharetoall.get_Workingpath() + @"\product\P" + newpid.ToString().PadLeft(8, '0');
+            string url = wanisharetoall.get_Webdataroot() + @"P" + newpid.ToString().PadLeft(8, '0') + "/index.html";
 
             this.start_downloadwebpagefile(language, note, url, filepath, filename);
         }
 
         public void loading_updatefile(int language, uint PID, string note, string url)
         {
-            uint num = PID & 0xfffffff0;
+            uint newpid = PID & 0xfffffff0;
             this.labelNote.Text = note;
 
             string filepath = wanisharetoall.get_productWorkingpath(PID) + @"\Update\";
-            string weburl = wanisharetoall.get_Webdataroot() + @"P" + num.ToString().PadLeft(8, '0') + "/update.html";
+            string weburl = wanisharetoall.get_Webdataroot() + @"P" + newpid.ToString().PadLeft(8, '0') + "/update.html";
             string filename = url.Substring(url.LastIndexOf('/') + 1);
             this.start_downloadwebpagefile(language, note, weburl, filepath, filename);
         }
@@ -186,66 +186,66 @@ namespace jalroRio
             base.SuspendLayout();
             this.button1.FlatAppearance.BorderSize = 0;
             this.button1.FlatStyle = FlatStyle.Flat;
-            this.button1.Font = new Font("宋体", 12f, FontStyle.Regular, GraphicsUnit.Point, 0x86);
+            this.button1.Font = new Font("宋体", 12f, FontStyle.Regular, GraphicsUnit.Point, 134);
             this.button1.ForeColor = SystemColors.ControlDarkDark;
             this.button1.Location = new Point(520, 2);
             this.button1.Margin = new Padding(4);
             this.button1.Name = "button1";
-            this.button1.Size = new Size(0x1a, 0x22);
+            this.button1.Size = new Size(26, 34);
             this.button1.TabIndex = 0;
             this.button1.Text = "X";
             this.button1.UseVisualStyleBackColor = true;
             this.button1.Click += new EventHandler(this.button1_Click);
             this.labelNote.AutoSize = true;
-            this.labelNote.Font = new Font("宋体", 12f, FontStyle.Regular, GraphicsUnit.Point, 0x86);
+            this.labelNote.Font = new Font("宋体", 12f, FontStyle.Regular, GraphicsUnit.Point, 134);
             this.labelNote.ForeColor = Color.Tomato;
-            this.labelNote.Location = new Point(0x5e, 220);
+            this.labelNote.Location = new Point(94, 220);
             this.labelNote.Margin = new Padding(4, 0, 4, 0);
             this.labelNote.Name = "labelNote";
-            this.labelNote.Size = new Size(0x15a, 0x18);
+            this.labelNote.Size = new Size(346, 24);
             this.labelNote.TabIndex = 2;
             this.labelNote.Text = "正在加载信息，请保存网络畅通";
-            this.progressBarDownload.Location = new Point(0x27, 0x87);
+            this.progressBarDownload.Location = new Point(39, 135);
             this.progressBarDownload.Name = "progressBarDownload";
-            this.progressBarDownload.Size = new Size(0x1cb, 0x2d);
+            this.progressBarDownload.Size = new Size(459, 45);
             this.progressBarDownload.TabIndex = 3;
             this.label1.AutoSize = true;
-            this.label1.Font = new Font("宋体", 12f, FontStyle.Regular, GraphicsUnit.Point, 0x86);
-            this.label1.Location = new Point(0x2a, 0x1b);
+            this.label1.Font = new Font("宋体", 12f, FontStyle.Regular, GraphicsUnit.Point, 134);
+            this.label1.Location = new Point(42, 27);
             this.label1.Name = "label1";
-            this.label1.Size = new Size(0xa6, 0x18);
+            this.label1.Size = new Size(166, 24);
             this.label1.TabIndex = 4;
             this.label1.Text = "Total files :";
             this.labelfilenumber.AutoSize = true;
-            this.labelfilenumber.Font = new Font("宋体", 12f, FontStyle.Regular, GraphicsUnit.Point, 0x86);
-            this.labelfilenumber.ForeColor = Color.FromArgb(0xff, 0x80, 0x80);
-            this.labelfilenumber.Location = new Point(220, 0x1b);
+            this.labelfilenumber.Font = new Font("宋体", 12f, FontStyle.Regular, GraphicsUnit.Point, 134);
+            this.labelfilenumber.ForeColor = Color.FromArgb(255, 128, 128);
+            this.labelfilenumber.Location = new Point(220, 27);
             this.labelfilenumber.Name = "labelfilenumber";
-            this.labelfilenumber.Size = new Size(0x16, 0x18);
+            this.labelfilenumber.Size = new Size(22, 24);
             this.labelfilenumber.TabIndex = 5;
             this.labelfilenumber.Text = "1";
             this.label2.AutoSize = true;
-            this.label2.Font = new Font("宋体", 12f, FontStyle.Regular, GraphicsUnit.Point, 0x86);
+            this.label2.Font = new Font("宋体", 12f, FontStyle.Regular, GraphicsUnit.Point, 134);
             this.label2.ForeColor = SystemColors.ControlDarkDark;
-            this.label2.Location = new Point(0x2a, 0x57);
+            this.label2.Location = new Point(42, 87);
             this.label2.Name = "label2";
-            this.label2.Size = new Size(0xd6, 0x18);
+            this.label2.Size = new Size(214, 24);
             this.label2.TabIndex = 6;
             this.label2.Text = "Downloading file:";
             this.label2.Visible = false;
             this.labelfilename.AutoSize = true;
-            this.labelfilename.Font = new Font("宋体", 12f, FontStyle.Regular, GraphicsUnit.Point, 0x86);
+            this.labelfilename.Font = new Font("宋体", 12f, FontStyle.Regular, GraphicsUnit.Point, 134);
             this.labelfilename.ForeColor = SystemColors.ControlDarkDark;
-            this.labelfilename.Location = new Point(260, 0x57);
+            this.labelfilename.Location = new Point(260, 87);
             this.labelfilename.Name = "labelfilename";
-            this.labelfilename.Size = new Size(70, 0x18);
+            this.labelfilename.Size = new Size(70, 24);
             this.labelfilename.TabIndex = 7;
             this.labelfilename.Text = "a.txt";
             this.labelfilename.Visible = false;
             base.AutoScaleDimensions = new SizeF(9f, 18f);
             base.AutoScaleMode = AutoScaleMode.Font;
             this.BackColor = SystemColors.Window;
-            base.ClientSize = new Size(0x225, 0x11e);
+            base.ClientSize = new Size(549, 286);
             base.Controls.Add(this.labelfilename);
             base.Controls.Add(this.label2);
             base.Controls.Add(this.labelfilenumber);
@@ -281,45 +281,45 @@ namespace jalroRio
         {
             if (url != "")
             {
-                string str2 = wanisharetoall.get_productWorkingpath(PID) + @"\cfgfile\";
-                string str = url.Substring(url.LastIndexOf('/') + 1);
-                if (!is_plainfilename(str))
+                string filepath = wanisharetoall.get_productWorkingpath(PID) + @"\cfgfile\";
+                string filename = url.Substring(url.LastIndexOf('/') + 1);
+                if (!is_plainfilename(filename))
                 {
                     base.Close();
                     return;
                 }
-                if (!Directory.Exists(str2))
+                if (!Directory.Exists(filepath))
                 {
-                    Directory.CreateDirectory(str2);
+                    Directory.CreateDirectory(filepath);
                 }
                 this.Language = 0;
-                this.weblinksDownloadPath = str2;
-                this.webonlydownloadfilename = str;
-                string[] strArray = formlable.Split(new char[] { ';' });
-                if (strArray.Length >= 3)
+                this.weblinksDownloadPath = filepath;
+                this.webonlydownloadfilename = filename;
+                string[] labels = formlable.Split(';');
+                if (labels.Length >= 3)
                 {
-                    this.label1.Text = strArray[0];
+                    this.label1.Text = labels[0];
                     this.labelfilenumber.Text = "1";
-                    this.label2.Text = strArray[1];
-                    this.labelfilename.Text = str;
-                    this.labelNote.Text = strArray[2];
+                    this.label2.Text = labels[1];
+                    this.labelfilename.Text = filename;
+                    this.labelNote.Text = labels[2];
                 }
                 else
                 {
                     this.label1.Text = "File number:";
                     this.labelfilenumber.Text = "1";
                     this.label2.Text = "File Name:";
-                    this.labelfilename.Text = "1." + str;
+                    this.labelfilename.Text = "1." + filename;
                     this.labelNote.Text = "Downloading info file,Please keep network flow";
                 }
                 this.weblinksIndex = 0;
                 this.webfilesname = new ArrayList();
                 this.progressBarDownload.Value = 0;
-                this.webfilesname.Add(this.weblinksDownloadPath + "\\" + str);
-                this.progressBarDownload.Maximum = (int.Parse(filesize) / 0x400) + 1;
+                this.webfilesname.Add(this.weblinksDownloadPath + "\\" + filename);
+                this.progressBarDownload.Maximum = (int.Parse(filesize) / 1024) + 1;
                 this.progressBarDownload.Step = 1;
                 this.progressBarDownload.Value = 0;
-                this.waninet.start_dowmload(url, this.weblinksDownloadPath + "\\" + str, norsarioNet.downloadType_t.WEBPAGEFILE_NETFILE);
+                this.waninet.start_dowmload(url, this.weblinksDownloadPath + "\\" + filename, norsarioNet.downloadType_t.WEBPAGEFILE_NETFILE);
             }
             else
             {
@@ -331,45 +331,45 @@ namespace jalroRio
         {
             if (url != "")
             {
-                string str2 = wanisharetoall.get_productWorkingpath(PID) + @"\Update\";
-                string str = url.Substring(url.LastIndexOf('/') + 1);
-                if (!is_plainfilename(str))
+                string filepath = wanisharetoall.get_productWorkingpath(PID) + @"\Update\";
+                string filename = url.Substring(url.LastIndexOf('/') + 1);
+                if (!is_plainfilename(filename))
                 {
                     base.Close();
                     return;
                 }
-                if (!Directory.Exists(str2))
+                if (!Directory.Exists(filepath))
                 {
-                    Directory.CreateDirectory(str2);
+                    Directory.CreateDirectory(filepath);
                 }
                 this.Language = 0;
-                this.weblinksDownloadPath = str2;
-                this.webonlydownloadfilename = str;
-                string[] strArray = formlable.Split(new char[] { ';' });
-                if (strArray.Length >= 3)
+                this.weblinksDownloadPath = filepath;
+                this.webonlydownloadfilename = filename;
+                string[] labels = formlable.Split(';');
+                if (labels.Length >= 3)
                 {
-                    this.label1.Text = strArray[0];
+                    this.label1.Text = labels[0];
                     this.labelfilenumber.Text = "1";
-                    this.label2.Text = strArray[1];
-                    this.labelfilename.Text = str;
-                    this.labelNote.Text = strArray[2];
+                    this.label2.Text = labels[1];
+                    this.labelfilename.Text = filename;
+                    this.labelNote.Text = labels[2];
                 }
                 else
                 {
                     this.label1.Text = "File number:";
                     this.labelfilenumber.Text = "1";
                     this.label2.Text = "File Name:";
-                    this.labelfilename.Text = "1." + str;
+                    this.labelfilename.Text = "1." + filename;
                     this.labelNote.Text = "Downloading info file,Please keep network flow";
                 }
                 this.weblinksIndex = 0;
                 this.webfilesname = new ArrayList();
                 this.progressBarDownload.Value = 0;
-                this.webfilesname.Add(this.weblinksDownloadPath + "\\" + str);
-                this.progressBarDownload.Maximum = (int.Parse(filesize) / 0x400) + 1;
+                this.webfilesname.Add(this.weblinksDownloadPath + "\\" + filename);
+                this.progressBarDownload.Maximum = (int.Parse(filesize) / 1024) + 1;
                 this.progressBarDownload.Step = 1;
                 this.progressBarDownload.Value = 0;
-                this.waninet.start_dowmload(url, this.weblinksDownloadPath + "\\" + str, norsarioNet.downloadType_t.WEBPAGEFILE_NETFILE);
+                this.waninet.start_dowmload(url, this.weblinksDownloadPath + "\\" + filename, norsarioNet.downloadType_t.WEBPAGEFILE_NETFILE);
             }
             else
             {
@@ -419,41 +419,41 @@ namespace jalroRio
             else
             {
                 this.weblinksIndex = 0;
-                string data = "";
-                foreach (string str2 in this.weblinksList)
+                string fileurl = "";
+                foreach (string link in this.weblinksList)
                 {
-                    if (str2.ToLower().IndexOf(this.webonlydownloadfilename.ToLower()) > 0)
+                    if (link.ToLower().IndexOf(this.webonlydownloadfilename.ToLower()) > 0)
                     {
-                        data = str2;
+                        fileurl = link;
                         break;
                     }
                 }
-                if (data != "")
+                if (fileurl != "")
                 {
-                    int index = data.LastIndexOf('/');
-                    if (index < (data.Length - 1))
+                    int index = fileurl.LastIndexOf('/');
+                    if (index < (fileurl.Length - 1))
                     {
-                        string str3 = data.Substring(index + 1, (data.Length - index) - 1);
-                        if (!is_plainfilename(str3))
+                        string filename = fileurl.Substring(index + 1, (fileurl.Length - index) - 1);
+                        if (!is_plainfilename(filename))
                         {
                             this.get_loadingnetfileEvent(loadingnetfileEvent_t.WEBPAGE_NOFILELINK, this.webfilesname);
                             base.Close();
                             return;
                         }
-                        if (str3.IndexOf(".zip") >= 0)
+                        if (filename.IndexOf(".zip") >= 0)
                         {
-                            Console.WriteLine("last file is {0}", str3);
+                            Console.WriteLine("last file is {0}", filename);
                         }
-                        this.webfilesname.Add(this.weblinksDownloadPath + "\\" + str3);
-                        this.labelfilename.Text = "1." + str3;
+                        this.webfilesname.Add(this.weblinksDownloadPath + "\\" + filename);
+                        this.labelfilename.Text = "1." + filename;
                         this.labelfilenumber.Text = "1";
-                        Match match = new Regex(Regex.Escape(str3) + "size=(\\d+);", RegexOptions.IgnoreCase).Match(this.webpage_code);
+                        Match match = new Regex(Regex.Escape(filename) + "size=(\\d+);", RegexOptions.IgnoreCase).Match(this.webpage_code);
                         int value;
                         int.TryParse(match.Groups[1].Value, out value);
-                        this.progressBarDownload.Maximum = (value / 0x400) + 1;
+                        this.progressBarDownload.Maximum = (value / 1024) + 1;
                         this.progressBarDownload.Step = 1;
                         this.progressBarDownload.Value = 0;
-                        this.waninet.start_dowmload(data, this.weblinksDownloadPath + "\\" + str3, norsarioNet.downloadType_t.WEBPAGEFILE_NETFILE);
+                        this.waninet.start_dowmload(fileurl, this.weblinksDownloadPath + "\\" + filename, norsarioNet.downloadType_t.WEBPAGEFILE_NETFILE);
                     }
                 }
                 else
@@ -478,32 +478,32 @@ namespace jalroRio
             }
             else
             {
-                string data = this.weblinksList[this.weblinksIndex - 1] as string;
+                string fileurl = this.weblinksList[this.weblinksIndex - 1] as string;
                 this.weblinksIndex--;
-                int index = data.LastIndexOf('/');
-                if (index < (data.Length - 1))
+                int index = fileurl.LastIndexOf('/');
+                if (index < (fileurl.Length - 1))
                 {
-                    string str2 = data.Substring(index + 1, (data.Length - index) - 1);
-                    if (!is_plainfilename(str2))
+                    string filename = fileurl.Substring(index + 1, (fileurl.Length - index) - 1);
+                    if (!is_plainfilename(filename))
                     {
                         this.start_webfilesDownnloadClient();
                         return;
                     }
-                    if (str2.IndexOf(".zip") >= 0)
+                    if (filename.IndexOf(".zip") >= 0)
                     {
-                        Console.WriteLine("last file is {0}", str2);
+                        Console.WriteLine("last file is {0}", filename);
                     }
-                    this.webfilesname.Add(this.weblinksDownloadPath + "\\" + str2);
-                    int num = this.weblinksList.Count - this.weblinksIndex;
-                    this.labelfilename.Text = num.ToString() + "." + str2;
+                    this.webfilesname.Add(this.weblinksDownloadPath + "\\" + filename);
+                    int filenumber = this.weblinksList.Count - this.weblinksIndex;
+                    this.labelfilename.Text = filenumber.ToString() + "." + filename;
                     this.labelfilenumber.Text = this.weblinksList.Count.ToString();
-                    Match match = new Regex(Regex.Escape(str2) + "size=(\\d+);", RegexOptions.IgnoreCase).Match(this.webpage_code);
+                    Match match = new Regex(Regex.Escape(filename) + "size=(\\d+);", RegexOptions.IgnoreCase).Match(this.webpage_code);
                     int value;
                     int.TryParse(match.Groups[1].Value, out value);
-                    this.progressBarDownload.Maximum = (value / 0x400) + 1;
+                    this.progressBarDownload.Maximum = (value / 1024) + 1;
                     this.progressBarDownload.Step = 1;
                     this.progressBarDownload.Value = 0;
-                    this.waninet.start_dowmload(data, this.weblinksDownloadPath + "\\" + str2, norsarioNet.downloadType_t.WEBPAGEFILES_NETFILE);
+                    this.waninet.start_dowmload(fileurl, this.weblinksDownloadPath + "\\" + filename, norsarioNet.downloadType_t.WEBPAGEFILES_NETFILE);
                 }
             }
         }
@@ -513,7 +513,6 @@ namespace jalroRio
             return (name.Length > 0) && (name != ".") && (name != "..") && (name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0);
         }
 
-        // Nested Types
         public delegate void get_loadingnetfileEvent_t(loadingnetfileEvent_t type, ArrayList filename);
 
         public enum loadingnetfileEvent_t
