@@ -218,8 +218,8 @@ namespace nRFreadyPairing
             if (findDeviceTimer.Enabled == true) return;  //如果已经开启定时器，则直接跳出
 
             findDeviceTimer.Stop();                    //定时器处于关闭状态
-            findDeviceTimer.Elapsed -= new ElapsedEventHandler(finddevicetimer_UpdateFirmware);
-            findDeviceTimer.Elapsed += new ElapsedEventHandler(finddevicetimer_UpdateFirmware);//定时器工作，绑定函数
+            findDeviceTimer.Elapsed -= new ElapsedEventHandler(finddevicetimer_Elapsed);
+            findDeviceTimer.Elapsed += new ElapsedEventHandler(finddevicetimer_Elapsed);//定时器工作，绑定函数
             findDeviceTimer.Interval = timems;  //设置定时时间间隔（毫秒）
             findDeviceTimer.Start();                   //开启定时器
             findDeviceTimer.Enabled = true;
@@ -233,9 +233,9 @@ namespace nRFreadyPairing
                 findDeviceTimer.Enabled = false;
             }
         }
-        private void finddevicetimer_UpdateFirmware(object sender, System.Timers.ElapsedEventArgs e)
+        private void finddevicetimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            System.Console.WriteLine("finddevicetimer_UpdateFirmware");
+            System.Console.WriteLine("finddevicetimer_Elapsed");
             findDeviceTimerThread = new Thread(new ParameterizedThreadStart(finddevicetimerFlush));
             findDeviceTimerThread.IsBackground = true;
             findDeviceTimerThread.Start(sender);

@@ -296,7 +296,7 @@ namespace jalroRio
 
                 if (bytesRead > 0)
                 {
-                    // Convert file howHeader
+                    // Convert the bytes read into text
                     char[] chars = new char[myRequestState.webpageDecoder.GetCharCount(myRequestState.BufferRead, 0, bytesRead)];
                     myRequestState.webpageDecoder.GetChars(myRequestState.BufferRead, 0, bytesRead, chars, 0);
                     myRequestState.webpageCode += new string(chars);
@@ -660,16 +660,16 @@ namespace jalroRio
            return hexString;
          }
 
-        public static string get_md5(string srcStr, string wanistr)
+        public static string get_md5(string srcStr, string salt)
         {
-            return ToHexString(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(srcStr + wanistr)));
+            return ToHexString(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(srcStr + salt)));
         }
 
 
 
-        public static byte[] get_md5byte(string srcStr, string wanistr)
+        public static byte[] get_md5byte(string srcStr, string salt)
         {
-            return System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(srcStr + wanistr));
+            return System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(srcStr + salt));
         }
 
         public static string  get_aesencodeStr(string srcStr, byte[] key)

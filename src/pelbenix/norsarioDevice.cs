@@ -2060,7 +2060,7 @@ namespace pelbenix
             int index;
             string[] keystr = new string[]{"",""};
             byte[] wheelbyte = new byte[8];
-            //0-wanikgd wheel
+            //0-window wheel
             //1-apple wheel
             //2-android wheel
             if (wheelType >= 200)
