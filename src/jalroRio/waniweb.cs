@@ -238,8 +238,8 @@ namespace jalroRio
                             UInt16 temptimer = UInt16.Parse(keycodearrayfn[i + 1]);
                             defbytes[7] = (byte)((temptimer >> 8) & 0xff);
                             defbytes[6] = (byte)(temptimer & 0xff);
-                            defbytes[5] = (byte)(0x00);
-                            defbytes[4] = (byte)(100);
+                            defbytes[5] = 0x00;
+                            defbytes[4] = 100;
                          }
                     }
 
